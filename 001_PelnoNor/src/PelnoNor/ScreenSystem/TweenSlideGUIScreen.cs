@@ -1,0 +1,45 @@
+using UnityEngine;
+using DG.Tweening;
+
+namespace PelnoNor.ScreenSystem
+{
+    /// <summary>
+    /// Slides in from one width to the right and leaves one width to the left. With a width of 800
+    /// it enters from x = 800 and exits to x = -800.
+    /// </summary>
+    public class TweenSlideGUIScreen : TweenGUIScreen
+    {
+        private Vector2 _basePosition;
+
+        protected override Tween TweenAppear
+        {
+            get
+            {
+                RectTransform rectTransform = transform as RectTransform;
+                Tween t = rectTransform.DOAnchorPos(Vector2.zero, 0.5f)
+                    .SetEase(Ease.OutCubic)
+                    .OnStart(() => rectTransform.anchoredPosition = _basePosition)
+                    .Pause();
+                return t;
+            }
+        }
+
+        protected override Tween TweenDisappear
+        {
+            get
+            {
+                Tween t = (transform as RectTransform).DOAnchorPos(-_basePosition, 0.5f)
+                                                      .SetEase(Ease.OutCubic)
+                                                      .Pause();
+                return t;
+            }
+        }
+
+        protected override void Awake()
+        {
+            base.Awake();
+            // sizeDelta.x equals the width only when the horizontal anchors coincide.
+            _basePosition = new Vector2((transform as RectTransform).sizeDelta.x, 0);
+        }
+    }
+}

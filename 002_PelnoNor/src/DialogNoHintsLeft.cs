@@ -1,0 +1,7 @@
+using PelnoNor.ScreenSystem;
+using UnityEngine;
+using UnityEngine.UI;
+
+public class DialogNoHintsLeft : DialogScreen
+{
+}
