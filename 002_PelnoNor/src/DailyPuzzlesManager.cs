@@ -4,8 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using GarleVia.Libraries.Flow3D;
-using GarleVia.MoveEvo.Managers;
-using GarleVia.MoveEvo.UI;
 using GarleVia.Utils;
 using PelnoNor.Utils;
 using PelnoNor.Utils.Extensions;

@@ -2,7 +2,7 @@ using GarleVia.Libraries.Flow3D;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using GarleVia.Libraries.Flow3D.LevelPacks;
+using static GarleVia.Libraries.Flow3D.LevelPacks;
 using PelnoNor.ScreenSystem;
 using I2.Loc;
 using UnityEngine;

@@ -571,7 +571,7 @@ public class GameCube : MonoBehaviour
     {
         foreach (var t in _puzzle.AllTiles)
         {
-            var type = t.Type == TileType.Block ? CubePipeMesh.Type.Block : (t.Type == TileType.Dot ? CubePipeMesh.Type.Dot : CubePipeMesh.Type.Filler);
+            var type = t.Type == TileType.Block ? CubePipeMesh.Type.Block : (t.Type == TileType.Dot ? CubePipeMesh.Type.Dot : CubePipeMesh.Type.Empty);
             var color = t.Type == TileType.Dot ? pathColors[t.DotColor - 1] : (t.Type == TileType.Block ? Color.white : emptyColor);
             GetTile(t.Point).SetBaseState(type, color);
         }
@@ -611,7 +611,7 @@ public class GameCube : MonoBehaviour
     {
         if (tile.Type == TileType.Block) return CubePipeMesh.Type.Block;
 
-        if (!showPaths) return tile.Type == TileType.Dot ? CubePipeMesh.Type.Dot : CubePipeMesh.Type.Filler;
+        if (!showPaths) return tile.Type == TileType.Dot ? CubePipeMesh.Type.Dot : CubePipeMesh.Type.Empty;
 
         if (tile.Type == TileType.Dot)
         {

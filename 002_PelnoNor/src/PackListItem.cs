@@ -1,4 +1,4 @@
-using GarleVia.Libraries.Flow3D.LevelPacks;
+using static GarleVia.Libraries.Flow3D.LevelPacks;
 using PelnoNor.ScreenSystem;
 using PelnoNor.Utils;
 using UnityEngine;

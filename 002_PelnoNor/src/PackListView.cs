@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using GarleVia.Libraries.Flow3D;
-using GarleVia.Libraries.Flow3D.LevelPacks;
+using static GarleVia.Libraries.Flow3D.LevelPacks;
 using PelnoNor.ScreenSystem;
 using PelnoNor.Utils;
 using UnityEngine;

@@ -247,7 +247,7 @@ public class ScreenLevelBrowser : TweenGUIScreen
 		if (_firstUpdate)
 		{
 			_firstUpdate = false;
-			_pager.ScrollToPage(0, dispatchEvents: false);
+			_pager.ScrollToPage(0, animated: false);
 		}
 
 		UpdateDisplayedPages();
@@ -265,7 +265,7 @@ public class ScreenLevelBrowser : TweenGUIScreen
 		// jump to specified level
 		if (_scrollToLevel >= 0)
 		{
-			_pager.ScrollToPage(_scrollToLevel / _levelsPerPage, dispatchEvents: false);
+			_pager.ScrollToPage(_scrollToLevel / _levelsPerPage, animated: false);
 
 			// no need to jump to level anymore
 			_scrollToLevel = -1;

@@ -7,7 +7,6 @@ using GarleVia.Libraries.Utils;
 using PelnoNor.ScreenSystem;
 using PelnoNor.Utils;
 using I2.Loc;
-using GarleVia.Libraries.Audio;
 
 /// <summary>
 /// Screen that lets the player choose a difficulty and a duration for a time trial.

@@ -5,7 +5,6 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Serialization;
 using UnityEngine.UI;
-using GarleVia.Libraries.Audio;
 
 /// <summary>
 /// Displays a list of items that can be selected in a scroll rect. Exposed items :

@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using System.Linq;
-using GarleVia.Libraries.Audio;
 
 /// <summary>
 /// Action of a <see cref="ScrollRect"/> that handles swipe and paging.

@@ -10,7 +10,7 @@ public class SecureStorage
 
     public SecureStorage(string es2Identifier)
     {
-        _prefs = new ES2Prefs(es2Identifier, ES2Prefs.EncryptionType.TripleDES);
+        _prefs = new ES2Prefs(es2Identifier, ES2Prefs.EncryptionType.Encryption);
     }
 
     public void CreditBalance(string key, int amount)

@@ -99,7 +99,7 @@ public class SocialManager : MonoBehaviour
                                    } );
   }
 
-  public void ReportScore( SocialIDs leaderboardIDs, long score, bool higherIsBetter, int sampledSize = 1, Action<bool> callback = null )
+  public void ReportScore( SocialIDs leaderboardIDs, long score, bool higherIsBetter = true, int sampledSize = 1, Action<bool> callback = null )
   {
     if( !IsAuthenticated || !leaderboardIDs.hasActivePlatformId )
       return;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
-using GarleVia.Libraries.Audio;
 using PelnoNor.Utils;
 
 public class StorePackItem : MonoBehaviour

@@ -22,7 +22,7 @@ namespace PelnoNor.Utils
 				);
 		}
 
-		public static Color ParseHex(string hex)
+		public static Color ParseHex(this string hex)
 		{
 			// Needs at least six hex digits after an optional '#'; extra characters are ignored
 			// and alpha is always 255. An empty string throws.

@@ -9,7 +9,7 @@ namespace PelnoNor.BrareLinServer
 {
   public class LRServerApi
   {
-    public const string BaseServerApiURL = @"https://api-server.example/api/";
+    public static string BaseServerApiURL = @"https://api-server.example/api/";
 
     public static void MakeRequest<T>( string subUrl, Dictionary<string, object> queryArgs, Action<T> onComplete )
       where T : class

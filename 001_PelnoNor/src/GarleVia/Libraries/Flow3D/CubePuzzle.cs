@@ -278,7 +278,7 @@ namespace GarleVia.Libraries.Flow3D
 				if (nextSquare.IsBridge)
 				{
 					var dirToPrev = nextSquare.GetDirectionTo(prevSquare);
-					var link = nextSquare.GetLink(dirToPrev);
+					var link = nextSquare.GetLink(dirToPrev, Direction.Unknown);
 
 					nextDirection = (link.fromDirection == dirToPrev ? link.toDirection : link.fromDirection);
 				}

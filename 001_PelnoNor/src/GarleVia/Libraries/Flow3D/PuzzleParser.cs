@@ -390,9 +390,7 @@ namespace GarleVia.Libraries.Flow3D
 				// than there are paths.
 				if (path.Solution == null || path.Solution.Count == 0) continue;
 
-				// The path letter uses the raw color, not the remapped index used for dots, so the
-				// two only agree when colors have no gaps.
-				builder.Append(ColorChars[path.Color]).Append('(');
+				builder.Append(ColorChars[colorIndexMap.First(kvp => kvp.Value == path.Color).Key]).Append('(');
 
 				foreach (Tile tile in path.Solution)
 				{

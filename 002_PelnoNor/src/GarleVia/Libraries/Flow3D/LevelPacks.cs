@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using GarleVia.MoveEvo.Managers;
 using GarleVia.Utils;
 using GarleVia.Utils.Extensions;
 using I2.Loc;

@@ -1,0 +1,7 @@
+namespace PelnoNor.Ads
+{
+    public enum AdPlatform
+    {
+        Admob,
+    }
+}

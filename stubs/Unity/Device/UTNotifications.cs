@@ -1,0 +1,38 @@
+// Stand-in for the UTNotifications plugin's Manager: the simulated phone keeps scheduled local notifications by id
+// (a new one with the same id replaces it) and prints each one scheduled.
+using System;
+using System.Collections.Generic;
+
+namespace UTNotifications
+{
+    public class Manager
+    {
+        private static Manager _instance;
+
+        /// <summary>The scheduled notifications, by id (what the phone would show later).</summary>
+        internal readonly Dictionary<int, string> Scheduled = new Dictionary<int, string>();
+
+        static Manager()
+        {
+            StandIn.World.Resetting += () => _instance = null;
+        }
+
+        public static Manager Instance
+        {
+            get { return _instance ?? (_instance = new Manager()); }
+        }
+
+        public bool Initialize(bool willHandleReceivedNotifications, int startId = 0, bool incrementalId = false)
+        {
+            return true;
+        }
+
+        public void ScheduleNotification(DateTime triggerDateTime, string title, string text, int id,
+            IDictionary<string, string> userData = null, string notificationProfile = null, int badgeNumber = -1)
+        {
+            var line = "notification: " + id + " at " + triggerDateTime.ToString("yyyy-MM-dd HH:mm") + ": " + title + " - " + text;
+            Scheduled[id] = line;
+            StandIn.World.Print(line);
+        }
+    }
+}
