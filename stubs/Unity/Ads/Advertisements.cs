@@ -1,5 +1,4 @@
-// Stand-in for Unity Ads (UnityEngine.Advertisements): initializes at once, is then always ready, and a shown video
-// is printed (`ad: video ...`) and answers ShowResult.Finished on the next frame.
+// Stand-in for Unity Ads (UnityEngine.Advertisements): initializes at once, always ready; a shown video is printed and answers Finished on the next frame.
 using System;
 
 namespace UnityEngine.Advertisements

@@ -1,5 +1,4 @@
-// Stand-in for the Chartboost SDK (ChartboostSDK): declared members only; the game's ad setup never chooses it,
-// so it never has an interstitial.
+// Stand-in for the Chartboost SDK (ChartboostSDK): declared members only; never chosen by the game, so it never has an interstitial.
 using System;
 using UnityEngine;
 

@@ -1,5 +1,4 @@
-// Stand-in for the Google Mobile Ads (AdMob) plugin's GoogleMobileAds.Api: an interstitial loads at once, its Show
-// prints `ad: ...` and it closes on the next frame; a banner prints when shown and hidden.
+// Stand-in for the AdMob plugin's GoogleMobileAds.Api: interstitials load at once, print on Show and close on the next frame; banners print shown/hidden.
 using System;
 
 namespace GoogleMobileAds.Api

@@ -1,5 +1,4 @@
-// Stand-in for Unity's UnityEngine.AndroidJavaObject, AndroidJavaClass and AndroidJavaProxy: the simulated phone
-// answers the Java calls the game makes, by Java class and member name (its plugin, android.util.Log, the activity).
+// Stand-in for Unity's AndroidJavaObject/AndroidJavaClass/AndroidJavaProxy: the simulated phone answers the game's Java calls by class and member name.
 using System;
 using System.Collections.Generic;
 
@@ -83,7 +82,7 @@ namespace UnityEngine
     {
         internal const string UnityPlayer = "com.unity3d.player.UnityPlayer";
         internal const string Activity = "com.unity3d.player.UnityPlayerActivity";
-        internal const string PackageName = "net.torbefen.cube_connect";
+        internal const string PackageName = "com.example.cubepuzzle";
         private const string Plugin = "net.torbefen.unity3d.plugin.";
 
         private static int DensityDpi

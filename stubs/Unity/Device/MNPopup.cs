@@ -1,5 +1,4 @@
-// Stand-in for Stan's Assets Mobile Native Popups' MNPopup: the phone's native dialog, printed on Show and kept open
-// (StandIn.NativeDialog) until the Player chooses one of its actions.
+// Stand-in for Stan's Assets Mobile Native Popups' MNPopup: the native dialog, printed on Show and kept open (StandIn.NativeDialog) until an action is chosen.
 using System;
 using System.Collections.Generic;
 

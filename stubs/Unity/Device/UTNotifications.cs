@@ -1,5 +1,4 @@
-// Stand-in for the UTNotifications plugin's Manager: the simulated phone keeps scheduled local notifications by id
-// (a new one with the same id replaces it) and prints each one scheduled.
+// Stand-in for the UTNotifications plugin's Manager: scheduled local notifications kept by id (same id replaces) and printed.
 using System;
 using System.Collections.Generic;
 

@@ -1,5 +1,4 @@
-// Stand-in helper (no plugin counterpart): where the simulated Google Play Games service keeps what it stores
-// (leaderboards, achievements, saved games): env GAME_CLOUD_DIR, read on every use, else ./cloudsave.
+// Stand-in helper for the Google Play Games service's storage: the folder in env GAME_CLOUD_DIR (read on every use), else ./cloudsave.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,6 +1,4 @@
-// Stand-in for the Google Play Games plugin's PlayGamesPlatform: signs a local player in at once, keeps the best
-// score per leaderboard and the progress per achievement in the cloud folder, prints each report (`social: ...`)
-// and answers on a later frame, as the service would.
+// Stand-in for the Google Play Games plugin's PlayGamesPlatform: instant local sign-in, best scores and achievement progress kept in files, answers a frame later.
 using System;
 using System.Globalization;
 using System.Linq;

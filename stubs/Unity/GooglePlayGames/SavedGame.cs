@@ -1,6 +1,4 @@
-// Stand-in for the Google Play Games plugin's GooglePlayGames.BasicApi.SavedGame: saved games kept as files in the
-// cloud folder (GAME_CLOUD_DIR/savedgames), the commit time as LastModifiedTimestamp; answers come on a later frame.
-// One simulated device never makes a conflict, so the conflict callback is never called.
+// Stand-in for the Google Play Games plugin's BasicApi.SavedGame: saved games as files in the cloud folder, commit time as LastModifiedTimestamp, answers a frame later.
 using System;
 using System.IO;
 
@@ -74,6 +72,7 @@ namespace GooglePlayGames
         public void OpenWithManualConflictResolution(string filename, DataSource source, bool prefetchDataOnConflict,
             ConflictCallback conflictCallback, Action<SavedGameRequestStatus, ISavedGameMetadata> completedCallback)
         {
+            // One simulated device never makes a conflict, so conflictCallback is never called.
             Metadata metadata = null;
             if (_platform.SignedIn)
             {

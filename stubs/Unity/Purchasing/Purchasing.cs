@@ -1,6 +1,4 @@
-// Stand-in for Unity IAP (UnityEngine.Purchasing): the store knows the builder's products (available, no price) and
-// answers on a later frame; a purchase is not paid (OnPurchaseFailed, printed `store: ...`) unless a test called
-// StandIn.Store.ApproveNext() for it.
+// Stand-in for Unity IAP (UnityEngine.Purchasing): the builder's products, no prices; purchases answer unpaid a frame later unless StandIn.Store.ApproveNext().
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,5 +1,4 @@
-// Stand-in only (no Unity counterpart): the billing stand-in's test switch. Purchases are never paid, except the one
-// right after a test's own ApproveNext() call.
+// Stand-in only (no Unity counterpart): the billing stand-in's test switch; only a test's own ApproveNext() makes the next purchase paid.
 namespace StandIn
 {
     public static class Store

@@ -1,5 +1,4 @@
-// Stand-in for Unity's UnityEngine.Social: forwards to the active social platform, which the Google Play Games
-// stand-in sets on PlayGamesPlatform.Activate().
+// Stand-in for Unity's UnityEngine.Social: forwards to the active platform, set by the Google Play Games stand-in's PlayGamesPlatform.Activate().
 using System;
 using UnityEngine.SocialPlatforms;
 

@@ -220,7 +220,8 @@ namespace StandIn
                 }
             if (NativeDialog.Title != null)
             {
-                World.Print($"Dialog \"{NativeDialog.Title}\": {(NativeDialog.Message ?? "").Replace("\n", "\\n")}");
+                var title = NativeDialog.Title.Length > 0 ? NativeDialog.Title + ": " : "";
+                World.Print($"Dialog: {title}{(NativeDialog.Message ?? "").Replace("\n", "\\n")}");
                 foreach (var l in NativeDialog.Labels) World.Print($"Dialog button \"{l}\"");
             }
             foreach (var v in views)
