@@ -55,6 +55,7 @@ public class DialogTimeTrialEnded : DialogScreen
     /// </summary>
     public void RestartTimeTrial()
     {
+        ScreenManager.current.NavigateBack();
         GameController.current.RestartTimeTrial();
     }
 
