@@ -255,7 +255,7 @@ public static class Scene
         info.textTitle = Label(info.transform, "Title", "", 0, 500);
         info.textMessage = Label(info.transform, "Message", "", 0, 0, 900, 600);
         info.buttonOK = Btn(info.transform, "OK", ScriptLocalization.OK, 0, -500, null);
-        info.textButtonOK = info.buttonOK.GetComponentInChildren<Text>();
+        info.textButtonOK = info.buttonOK.transform.GetChild(0).GetComponent<Text>();
         NewScreen<EmptyScreen>(t, "EmptyScreen");
 
         // the top bar and the toast sit above the screens

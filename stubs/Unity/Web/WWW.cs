@@ -11,6 +11,7 @@ namespace UnityEngine
 
         private volatile bool _done;
         private string _text, _error;
+        private readonly Task _request;
 
         public WWW(string url)
         {
@@ -21,7 +22,7 @@ namespace UnityEngine
                 _done = true;
                 return;
             }
-            Task.Run(async () =>
+            _request = Task.Run(async () =>
             {
                 try
                 {
@@ -42,10 +43,14 @@ namespace UnityEngine
             });
         }
 
-        /// <summary>True until the request has finished (answered or failed).</summary>
+        /// <summary>
+        /// True until the request has finished (answered or failed). The frame loop runs on simulated
+        /// time, faster than the wire, so the first look waits for the answer: a loopback request is
+        /// answered on the frame after it was made, whatever the machine's speed.
+        /// </summary>
         public override bool keepWaiting
         {
-            get { return !_done; }
+            get { _request?.Wait(); return !_done; }
         }
 
         /// <summary>The answer's body ("" until done).</summary>
