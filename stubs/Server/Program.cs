@@ -24,7 +24,7 @@ namespace StubServer
 		{
 			int port = args.Length > 0 ? int.Parse(args[0], CultureInfo.InvariantCulture) : 5080;
 			string dataDir = args.Length > 1 ? args[1] : AppContext.BaseDirectory;
-			using (var server = Start(port, dataDir))
+			using (var server = Start(port, dataDir, Console.WriteLine))
 			{
 				Console.WriteLine("server: listening on http://127.0.0.1:" + port + "/api/ (data: " + dataDir + "); Ctrl+C stops");
 				var stop = new ManualResetEventSlim();
@@ -35,17 +35,20 @@ namespace StubServer
 			return 0;
 		}
 
-		/// <summary>Starts listening at once on http://127.0.0.1:port/ (and localhost); Stop/Dispose ends it.</summary>
-		public static RunningServer Start(int port, string dataDir)
+		/// <summary>
+		/// Starts listening at once on http://127.0.0.1:port/ (and localhost); Stop/Dispose ends it.
+		/// log (if given) gets a line per request: "server: GET /api/... -> 200".
+		/// </summary>
+		public static RunningServer Start(int port, string dataDir, Action<string> log = null)
 		{
 			var listener = new HttpListener();
 			listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
 			listener.Prefixes.Add("http://localhost:" + port + "/");
 			listener.Start();
-			return new RunningServer(listener, port, dataDir);
+			return new RunningServer(listener, port, dataDir, log);
 		}
 
-		internal static void Handle(HttpListenerContext context, string dataDir)
+		internal static void Handle(HttpListenerContext context, string dataDir, Action<string> log)
 		{
 			int status = 200;
 			string body;
@@ -74,6 +77,7 @@ namespace StubServer
 				body = new JsonObject { ["error"] = ex.Message }.ToJsonString();
 			}
 
+			log?.Invoke("server: " + context.Request.HttpMethod + " " + context.Request.Url.PathAndQuery + " -> " + status);
 			var bytes = Encoding.UTF8.GetBytes(body);
 			context.Response.StatusCode = status;
 			context.Response.ContentType = "application/json; charset=utf-8";
@@ -123,14 +127,16 @@ namespace StubServer
 	{
 		private readonly HttpListener _listener;
 		private readonly Task _loop;
+		private readonly Action<string> _log;
 
 		public int Port { get; }
 		public string DataDir { get; }
 		public string BaseUrl => "http://127.0.0.1:" + Port + "/api/";
 
-		internal RunningServer(HttpListener listener, int port, string dataDir)
+		internal RunningServer(HttpListener listener, int port, string dataDir, Action<string> log)
 		{
 			_listener = listener;
+			_log = log;
 			Port = port;
 			DataDir = dataDir;
 			_loop = Task.Run(Loop);
@@ -143,7 +149,7 @@ namespace StubServer
 				HttpListenerContext context;
 				try { context = await _listener.GetContextAsync().ConfigureAwait(false); }
 				catch (Exception) { return; } // stopped
-				try { InfoServer.Handle(context, DataDir); }
+				try { InfoServer.Handle(context, DataDir, _log); }
 				catch (Exception) { } // client went away
 			}
 		}
