@@ -28,6 +28,9 @@ namespace Game.Tests
             World.Out = _out;
             beforeStart?.Invoke();
             Program.Configure();
+            // Without a server of the test's own, nothing listens at the address the game asks.
+            if (Environment.GetEnvironmentVariable("GAME_SERVER_URL") == null)
+                PelnoNor.BrareLinServer.LRServerApi.BaseServerApiURL = "http://127.0.0.1:9/api/";
             Scene.Build();
             Scene.Register(Player);
             World.Run(1);
