@@ -68,6 +68,9 @@ namespace Game.Tests
                 Assert.NotEqual(Cube(level2), Cube(look));
 
                 Assert.Contains("Text HintsTitle: x 0", game.Do("click Hint", "click Store", "look"));
+                var back = game.Do("back", "look");
+                Assert.Contains("No Hints Left", back);
+                Assert.DoesNotContain("HintsTitle", back);
             }
         }
 

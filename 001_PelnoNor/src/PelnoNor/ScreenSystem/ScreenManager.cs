@@ -164,7 +164,7 @@ namespace PelnoNor.ScreenSystem
             newScreenInfo.screen.parentCanvas.gameObject.SetActive(true);
 
             // A popup leaves the screen beneath it shown.
-            if (_currentScreenInfo != null && !newScreenInfo.isPopup)
+            if (_currentScreenInfo != null && (!newScreenInfo.isPopup || fromScreenInfo != null))
                 _currentScreenInfo.screen.Hide();
 
             if (_currentScreenInfo != null && fromScreenInfo == null && !_currentScreenInfo.screen.ScreenIgnoresBackStack)
