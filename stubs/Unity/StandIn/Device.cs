@@ -38,7 +38,7 @@ namespace StandIn
 
         internal static void ResetInternal()
         {
-            queue.Clear(); PointerOverUI = false;
+            queue.Clear(); PointerOverUI = false; AppVersion = "1.0";
             Input.Position = default; Input.Held = Input.Down = Input.Up = false; Input.KeyReleased = null;
             SetScreen(1080, 1920, 320);
         }
