@@ -34,7 +34,10 @@ public static class ES2
         Save(param, identifier, new ES2Settings());
     }
 
-    /// <summary>With settings.tag only that tag of the file is replaced; without, the whole file.</summary>
+    /// <summary>
+    /// With settings.tag only that tag of the file is replaced; without, the whole file. An existing
+    /// file is read first, so a damaged one throws ES2InvalidDataException.
+    /// </summary>
     public static void Save<T>(T param, string identifier, ES2Settings settings)
     {
         var writer = new JTokenWriter();
@@ -42,6 +45,7 @@ public static class ES2
         JObject file;
         if (settings.tag == null)
         {
+            if (Exists(identifier)) Read(identifier, settings);
             file = new JObject { ["value"] = writer.Token };
         }
         else
