@@ -235,9 +235,9 @@ public static class Scene
             (ScriptLocalization.Daily_Puzzles, () => main.OpenDailyPuzzlePack()),
             (ScriptLocalization.Screen_Title.Time_Trial, () => ScreenManager.current.GoToScreen<ScreenTimeTrial>()),
             (ScriptLocalization.Store, () => ScreenManager.current.GoToScreen<ScreenStore>()),
-            ("About", () => ScreenManager.current.GoToScreen<ScreenAbout>()),
-            ("Leaderboards", () => AppSocialManager.current.ShowLeaderboardsUI()),
-            ("Achievements", () => AppSocialManager.current.ShowAchievementsUI()),
+            (ScriptLocalization.Get("About"), () => ScreenManager.current.GoToScreen<ScreenAbout>()),
+            (ScriptLocalization.Get("Leaderboards"), () => AppSocialManager.current.ShowLeaderboardsUI()),
+            (ScriptLocalization.Get("Achievements"), () => AppSocialManager.current.ShowAchievementsUI()),
         })
         {
             Btn(main.transform, label, label, 0, y, call).gameObject.AddComponent<ScaleButtonAnimation>();
@@ -263,7 +263,7 @@ public static class Scene
         bar.AddComponent<Image>();
         Themed(bar, "TopBar");
         var title = Label(bar.transform, "Title", "", 0, 0, 700, 120);
-        Btn(bar.transform, "Back", "Back", -440, 0, () => ScreenManager.current.NavigateBack(), 180, 100);
+        Btn(bar.transform, "Back", ScriptLocalization.Get("Back"), -440, 0, () => ScreenManager.current.NavigateBack(), 180, 100);
         var toast = Node("Toast", t, 0, _canvasHeight / 2 + 40, 900, 100);
         toast.AddComponent<Image>();
         var toastNotification = toast.AddComponent<ToastNotification>();
@@ -364,24 +364,24 @@ public static class Scene
         screen.textFilledPaths = Label(t, "Filled", "", 0, top, 300, 60);
         screen.textBestMoves = Label(t, "Best", "", 380, top, 300, 60);
         screen.textTimeLeft = Label(t, "TimeLeft", "", 0, top - 60, 300, 60);
-        screen.panelLevelSolved = (RectTransform)Label(t, "Solved", "Solved", 380, top - 60, 300, 60).transform;
-        screen.panelLevelPerfect = (RectTransform)Label(t, "Perfect", "Perfect", 380, top - 60, 300, 60).transform;
+        screen.panelLevelSolved = (RectTransform)Label(t, "Solved", ScriptLocalization.Script.Puzzle_Solved, 380, top - 60, 300, 60).transform;
+        screen.panelLevelPerfect = (RectTransform)Label(t, "Perfect", ScriptLocalization.Script.Puzzle_Perfect, 380, top - 60, 300, 60).transform;
 
-        screen.buttonPrevious = Btn(t, "Previous", "<", -440, bottom, () => GameController.current.GotoPreviousLevel(), 160, 120);
-        Btn(t, "Restart", "Restart", -220, bottom, () => GameController.current.ReloadLevel(), 240, 120);
+        screen.buttonPrevious = Btn(t, "Previous", ScriptLocalization.Get("Previous Level"), -440, bottom, () => GameController.current.GotoPreviousLevel(), 160, 120);
+        Btn(t, "Restart", ScriptLocalization.Get("Restart"), -220, bottom, () => GameController.current.ReloadLevel(), 240, 120);
         var hint = Btn(t, "Hint", ScriptLocalization.Hints, 40, bottom, () => GameController.current.UseHint(), 240, 120);
         var count = Btn(hint.transform, "HintsCount", null, 90, 50, () => ScreenManager.current.GoToScreen<ScreenStore>(), 80, 60);
         screen.textHintsCount = Label(count.transform, "Count", "", 0, 0, 80, 60);
-        screen.buttonNext = Btn(t, "Next", ">", 440, bottom, () => GameController.current.GotoNextLevel(), 160, 120);
-        var settings = Btn(t, "Settings", "Settings", 240, bottom, () => screen.ToggleSettings(), 160, 120);
+        screen.buttonNext = Btn(t, "Next", ScriptLocalization.Get("Next Level"), 440, bottom, () => GameController.current.GotoNextLevel(), 160, 120);
+        var settings = Btn(t, "Settings", ScriptLocalization.Get("Settings"), 240, bottom, () => screen.ToggleSettings(), 160, 120);
         screen.buttonSettingsImage = settings.image;
 
         var panel = Node("SettingsPanel", t, 240, bottom + 300, 300, 400);
         panel.AddComponent<CanvasGroup>();
         screen.panelSettings = (RectTransform)panel.transform;
-        screen.imageSettingSounds = Btn(panel.transform, "Sound", "Sound", 0, 130, () => screen.ToggleSound(), 280, 110).image;
-        screen.imageSettingLabels = Btn(panel.transform, "Labels", "Labels", 0, 0, () => screen.ToggleLabels(), 280, 110).image;
-        Btn(panel.transform, "Theme", "Theme", 0, -130, () => PuzzleThemeManager.current.UseNextTheme(), 280, 110);
+        screen.imageSettingSounds = Btn(panel.transform, "Sound", ScriptLocalization.Get("Sound"), 0, 130, () => screen.ToggleSound(), 280, 110).image;
+        screen.imageSettingLabels = Btn(panel.transform, "Labels", ScriptLocalization.Get("Labels"), 0, 0, () => screen.ToggleLabels(), 280, 110).image;
+        Btn(panel.transform, "Theme", ScriptLocalization.Get("Theme"), 0, -130, () => PuzzleThemeManager.current.UseNextTheme(), 280, 110);
         screen.spriteSoundOn = new Sprite { name = "sound on" };
         screen.spriteSoundOff = new Sprite { name = "sound off" };
         OnApp(a => a.gameScreen = screen);
@@ -474,7 +474,7 @@ public static class Scene
         Btn(t, "Reset Progress", ScriptLocalization.Reset_Progress, 0, top - 400, () => screen.ResetPackProgress(), 700, 120);
         Btn(t, "Rate App", ScriptLocalization.Rate_App, 0, top - 550, () => App.current.GotoAppStoreRatingPage(), 700, 120);
         Btn(t, "Email", ScriptLocalization.Email, 0, top - 700, () => App.current.SendEmail(), 700, 120);
-        Btn(t, "Share", "Share", 0, top - 850, () => App.current.ShareGame(), 700, 120);
+        Btn(t, "Share", ScriptLocalization.Get("Share"), 0, top - 850, () => App.current.ShareGame(), 700, 120);
         float x = -400;
         var terms = System.IO.Path.Combine(World.ResourcesPath, "I2Languages.csv");
         foreach (var language in System.IO.File.ReadLines(terms).First().Split(',').Skip(1))
@@ -504,16 +504,16 @@ public static class Scene
             Img(won.imageStars[i].transform, "Filled", 0, 0, 120, 120);
             Img(won.imageStars[i].transform, "Anim", 0, 0, 120, 120);
         }
-        won.buttonNextLevel = Btn(won.transform, "Next", "Next", 200, -150, () => won.GotoNextPuzzle(), 300, 120);
-        Btn(won.transform, "Restart", "Restart", -200, -150, () => won.RestartPuzzle(), 300, 120);
+        won.buttonNextLevel = Btn(won.transform, "Next", ScriptLocalization.Get("Next"), 200, -150, () => won.GotoNextPuzzle(), 300, 120);
+        Btn(won.transform, "Restart", ScriptLocalization.Get("Restart"), -200, -150, () => won.RestartPuzzle(), 300, 120);
 
         scaler.referenceContainer = (RectTransform)won.transform.GetChild(0);
 
         var ended = Dialog<DialogTimeTrialEnded>(t, "DialogTimeTrialEnded");
         ended.textTitle = Label(ended.transform, "Title", "", 0, 300);
         ended.textMessage = Label(ended.transform, "Message", "", 0, 150);
-        Btn(ended.transform, "Restart", "Restart", -200, -150, () => ended.RestartTimeTrial(), 300, 120);
-        Btn(ended.transform, "Close", "Close", 200, -150, () => ended.Dismiss(), 300, 120);
+        Btn(ended.transform, "Restart", ScriptLocalization.Get("Restart"), -200, -150, () => ended.RestartTimeTrial(), 300, 120);
+        Btn(ended.transform, "Close", ScriptLocalization.Get("Close"), 200, -150, () => ended.Dismiss(), 300, 120);
 
         var noHints = Dialog<DialogNoHintsLeft>(t, "DialogNoHintsLeft");
         Label(noHints.transform, "Title", ScriptLocalization.No_Hints_Left, 0, 300);
