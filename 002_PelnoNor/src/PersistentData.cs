@@ -25,9 +25,9 @@ public sealed class LevelStatus
 	/// <summary> Update the best result with the provided data. This is used when sync'ing over the cloud. </summary>
 	public void MergeResult(int bestMoves, int stars)
 	{
-		// Zero means no recorded moves, so any incoming value replaces it; otherwise the lower
-		// move count wins. An incoming zero can overwrite a real value.
-		if (BestMoves <= 0 || bestMoves < BestMoves)
+		// Zero means no recorded moves: an incoming positive count replaces it, otherwise the
+		// lower move count wins. An incoming zero never replaces a real value.
+		if (bestMoves > 0 && (BestMoves <= 0 || bestMoves < BestMoves))
 			BestMoves = bestMoves;
 		
 		// Stars only ever rise when merging.

@@ -142,10 +142,10 @@ public class PlayerProgressManager : MonoBehaviour, CloudSyncPlatform.ICallbacks
                 }
                 if (level.IsSolved)
                 {
-                    category.SolvedFree++;
-                    if (pack.Additional)
+                    category.SolvedFull++;
+                    if (!pack.Additional)
                     {
-                        category.SolvedFull++;
+                        category.SolvedFree++;
                     }
                 }
             }

@@ -47,10 +47,9 @@ public class ScreenAbout : TweenGUIScreen
             // check if all free puzzles are solved
             int stars = PlayerProgressManager.current.ComputeGlobalProgress().GetCategory(PackCategory.Classic).StarsFreeOnly;
             int maxStars = LevelPacks.Info.GetCategory(PackCategory.Classic).TotalStars_FreeOnly;
-            if (stars >= maxStars)
+            if (result == true && stars >= maxStars)
             {
-                // Counted whenever all free Classic stars were earned, even if the dialog was
-                // cancelled.
+                // Counted only for a confirmed reset with all free Classic stars earned.
                 DataManager.current.solvedAllResetCount.Value++;
                 solvedAll = true;
             }
