@@ -467,6 +467,8 @@ public static class Scene
         toggle.imageOn = Img(toggle.toggleBackground.transform, "On", 0, 0, 40, 40);
         toggle.imageOff = Img(toggle.toggleBackground.transform, "Off", 0, 0, 40, 40);
         toggle.imageLoading = Img(toggle.toggleBackground.transform, "Loading", 0, 0, 40, 40);
+        foreach (var image in new[] { toggle.imageOn, toggle.imageOff, toggle.imageLoading })
+            image.sprite = new Sprite { name = "sync " + image.name.ToLowerInvariant() };
         toggle.imageLoading.gameObject.AddComponent<RotateTransformAnimation>().degreesPerSecond = 180;
         toggle.toggleColorOn = new Color(0.3f, 0.8f, 0.3f);
         toggle.toggleColorOff = Color.gray;
