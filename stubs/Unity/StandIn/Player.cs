@@ -47,7 +47,7 @@ namespace StandIn
                 case "look": Look(); break;
                 case "click": Click(Unquote(rest)); break;
                 case "press": if (Point(rest) is Vector2 p) { Device.Press(p); Frames(3); } break;
-                case "move": if (Point(rest) is Vector2 m) { Device.Move(m); Frames(3); } break;
+                case "move": if (Point(rest) is Vector2 m) { Device.Move(m); Follow(rest); } break;
                 case "release": Device.Release(); World.Run(1); break;
                 case "drag": Drag(rest); break;
                 case "swipe": Swipe(rest); break;
@@ -67,6 +67,18 @@ namespace StandIn
         private static string Unquote(string s) => s.Length >= 2 && s[0] == '"' && s[s.Length - 1] == '"' ? s.Substring(1, s.Length - 2) : s;
 
         // ---- points ----
+
+        // The 3 frames after a move, the finger stays on what a name names, as an eye and finger follow it (a turning cube).
+        private void Follow(string name)
+        {
+            for (int i = 0; i < 3 && !World.Ended; i++)
+            {
+                World.Step();
+                Vector2? v = null;
+                foreach (var r in pointNames) { try { v = v ?? r(name); } catch (Exception) { } }
+                if (i < 2 && v.HasValue) Device.Move(v.Value);
+            }
+        }
 
         private Vector2? Point(string p)
         {
@@ -98,7 +110,8 @@ namespace StandIn
             }
             Device.Press(points[0]);
             Frames(3);
-            foreach (var p in points.Skip(1)) { Device.Move(p); Frames(3); }
+            // Each later point is found again when the finger gets there: what it names may have moved (a turning cube).
+            for (int i = 1; i < names.Length; i++) { Device.Move(Point(names[i]) ?? points[i]); Follow(names[i]); }
             Device.Release();
             World.Run(1);
         }
@@ -137,7 +150,7 @@ namespace StandIn
             return new Box(cx - size.x * k / 2, cy - size.y * k / 2, cx + size.x * k / 2, cy + size.y * k / 2);
         }
 
-        // Visible = active under an enabled canvas, not faded out by a CanvasGroup (alpha 0), and its rect at least partly
+        // Visible = active under an enabled canvas, not faded out by a CanvasGroup (alpha 0) nor scaled to nothing, and its rect at least partly
         // on the screen and inside the viewport of every ScrollRect it sits in; `shown` is the part that shows.
         private static bool Visible(GameObject go, out Box shown)
         {
@@ -149,6 +162,7 @@ namespace StandIn
             if (!ScreenBox(go.transform, canvas).Intersect(box, out box)) return false;
             for (var t = go.transform; t != null; t = t.parent)
             {
+                if (t.localScale.x == 0 || t.localScale.y == 0) return false;
                 foreach (var c in t.gameObject.ComponentsInternal)
                 {
                     if (c is Canvas cv && !cv.enabled) return false;
