@@ -191,6 +191,8 @@ public static class Scene
         cubeObject.AddComponent<AudioSource>();
         cube.inputController = cubeObject.AddComponent<Assets.Scripts.Game.CubeInputController>();
         cube.rotationController = cubeObject.AddComponent<CubeRotationController>();
+        // a drag turns the cube by its face's width (not by screen dpi, where one tile's step turns it ~150 degrees)
+        cube.rotationController.inputMode = CubeRotationController.InputMode.RelativeToCubeWorldWidth;
         cube.baseTileParent = Node3D("Tiles", cubeObject.transform).transform;
         var circle = Node3D("SelectionCircle", go.transform);
         circle.AddComponent<MeshFilter>();
@@ -501,7 +503,7 @@ public static class Scene
         for (int i = 0; i < 3; i++)
         {
             won.imageStars[i] = Img(won.transform, "Star " + (i + 1), -200 + i * 200, 50, 120, 120);
-            Img(won.imageStars[i].transform, "Filled", 0, 0, 120, 120);
+            Img(won.imageStars[i].transform, "Filled", 0, 0, 120, 120).sprite = new Sprite { name = "star" };
             Img(won.imageStars[i].transform, "Anim", 0, 0, 120, 120);
         }
         won.buttonNextLevel = Btn(won.transform, "Next", "Next", 200, -150, () => won.GotoNextPuzzle(), 300, 120);
@@ -582,7 +584,9 @@ public static class Scene
             var face = tiles.Where(c => c.point.Face == f).ToList();
             var centre = face.Aggregate(Vector3.zero, (s, c) => s + c.transform.position) / Math.Max(1, face.Count);
             var outward = centre - cube.transform.position;
-            bool shown = puzzle.Faces == 1 || outward.x * forward.x + outward.y * forward.y + outward.z * forward.z < 0;
+            // shown: turned to the camera by more than a sliver (over ~15 degrees), so its tiles can be touched
+            float facing = -(outward.x * forward.x + outward.y * forward.y + outward.z * forward.z) / Vector3.Distance(outward, Vector3.zero);
+            bool shown = puzzle.Faces == 1 || facing > 0.25f;
             sb.Append("Face ").Append(f).Append(shown ? " (shown)" : " (hidden)").Append('\n');
             for (int y = 0; y < puzzle.Size; y++)
             {
