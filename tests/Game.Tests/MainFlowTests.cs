@@ -99,7 +99,7 @@ namespace Game.Tests
                 Assert.Contains("Best: -", look);
                 look = game.Do("click <", "look");
                 Assert.Contains("Best: 4", look);
-                Assert.Contains("Text Perfect: Perfect", look);
+                Assert.Contains("Text Perfect: Puzzle Perfect", look);
                 Assert.Equal(0, Pipes(look));
                 game.Do("drag " + string.Join(" ", paths[0]));
                 look = game.Do("click Restart", "look");
@@ -110,7 +110,7 @@ namespace Game.Tests
             {
                 var look = game.Do("click Play", "click Starter", "look");
                 Assert.Matches("Image LevelBrowserCell\\(Clone\\): 3 stars\\r?\\nButton LevelBrowserCell\\(Clone\\) \"1\"", look);
-                Assert.Contains("Text Perfect: Perfect", game.Do("click 1", "look"));
+                Assert.Contains("Text Perfect: Puzzle Perfect", game.Do("click 1", "look"));
             }
         }
 
@@ -150,10 +150,10 @@ namespace Game.Tests
             {
                 game.Do("click Play", "click Starter", "click 1");
                 game.Do(Solutions("starter", 0).Select(p => "drag " + string.Join(" ", p)).ToArray());
-                Assert.Contains("Puzzle Perfect", game.Look());
+                Assert.Contains("Text Title: Puzzle Perfect", game.Look());
 
                 var look = game.Do("back", "look");
-                Assert.DoesNotContain("Puzzle Perfect", look);
+                Assert.DoesNotContain("Text Title: Puzzle Perfect", look);
                 Assert.Contains("Title: Starter 1", look);
                 Assert.Equal(Enumerable.Range(1, 30), Cells(game.Do("back", "look")));
                 Assert.Contains("Button 6 Sides", game.Do("back", "look"));
