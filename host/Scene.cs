@@ -452,8 +452,7 @@ public static class Scene
         packItem.textDescription = Label(item.transform, "Description", "", -200, -30, 500, 50);
         packItem.textPrice = Label(item.transform, "Price", "", 350, 0, 250, 60);
         screen.categoryTitlesPool = Pool<IndexedObjectPool>(packs, title);
-        screen.packItemsPool = packs.AddComponent<IndexedObjectPool>();
-        screen.packItemsPool.prefab = item;
+        screen.packItemsPool = Pool<IndexedObjectPool>(packs, item);
     }
 
     private static void About(Transform canvas)

@@ -11,13 +11,6 @@ namespace Game.Tests
     /// </summary>
     public class AboutSyncSocialTests
     {
-        /// <summary>Drags every path of the shown puzzle along its stored solution.</summary>
-        private static string Solve(Game game)
-        {
-            var paths = App.current.gameCube.displayedPuzzle.Paths.ToList();
-            return game.Do(paths.Select(p => "drag " + string.Join(" ", p.Solution.Select(t => t.Point.Face + ":" + t.Point.X + ":" + t.Point.Y))).ToArray());
-        }
-
         /// <summary>Every free Classic level at 3 stars, through the game's progress manager.</summary>
         private static void EarnAllFreeClassicStars()
         {
@@ -78,16 +71,16 @@ namespace Game.Tests
                 cloud = game.CloudDir;
                 Assert.Contains("Image On: sync on", game.Do("click About", "click Cloud Sync", "look"));
                 game.Do("back", "click Play", "click Starter", "click 1");
-                Assert.Contains("social: saved game player_progress", Solve(game));
+                Assert.Contains("social: saved game player_progress", game.SolveShown());
 
                 Assert.Contains("Image Off: sync off", game.Do("back", "back", "back", "back", "click About", "click Cloud Sync", "look"));
                 game.Do("back", "click Play", "click Starter", "click 2");
-                Assert.DoesNotContain("saved game", Solve(game));
+                Assert.DoesNotContain("saved game", game.SolveShown());
             }
             using (var game = new Game(Game.Fresh(), cloud))
             {
                 game.Do("click Play", "click Starter", "click 3");
-                Solve(game);
+                game.SolveShown();
                 game.Do("back", "back", "back", "back", "click About", "click Cloud Sync", "back");
 
                 Assert.Contains("Text LastSync: Last sync:", game.Do("click About", "look"));
@@ -101,17 +94,17 @@ namespace Game.Tests
             using (var game = new Game())
             {
                 game.Do("click Play", "click Starter", "click 1");
-                var first = Solve(game);
+                var first = game.SolveShown();
                 Assert.Contains("social: score 3 on gp_ld_totalStars", first);
                 Assert.Contains("social: achievement gp_ach_stars_500 0.6%", first);
                 game.Do("click Next");
-                var second = Solve(game);
+                var second = game.SolveShown();
                 Assert.Contains("social: score 6 on gp_ld_totalStars", second);
                 Assert.Contains("social: achievement gp_ach_stars_100 6%", second);
                 Assert.DoesNotContain("gp_ach_stars_500", second);
 
                 game.Do("back", "back", "back", "back", "click Time Trial", "click Easy", "click Time 4");
-                Solve(game);
+                game.SolveShown();
                 var trial = game.Do("wait 300");
                 Assert.Contains("social: score 1 on gp_ld_timeTrial_easy_5min", trial);
                 Assert.Contains("social: achievement gp_ach_timeTrial_triedAll 8.33%", trial);

@@ -69,6 +69,13 @@ namespace Game.Tests
 
         public string Look() => Do("look");
 
+        /// <summary>The drag along a path's stored solution, tile by tile (`face:x:y`).</summary>
+        public static string Drag(GarleVia.Libraries.Flow3D.Path path) =>
+            "drag " + string.Join(" ", path.Solution.Select(t => t.Point.Face + ":" + t.Point.X + ":" + t.Point.Y));
+
+        /// <summary>Drags every path of the shown puzzle along its stored solution; returns what was printed.</summary>
+        public string SolveShown() => Do(App.current.gameCube.displayedPuzzle.Paths.Select(Drag).ToArray());
+
         /// <summary>Everything printed since the start.</summary>
         public string Output => _out.ToString();
 

@@ -19,13 +19,6 @@ namespace Game.Tests
 
         private static string Wait(float seconds) => "wait " + seconds.ToString(CultureInfo.InvariantCulture);
 
-        /// <summary>Drags every path of the shown puzzle along its stored solution.</summary>
-        private static string Solve(Game game)
-        {
-            var paths = App.current.gameCube.displayedPuzzle.Paths;
-            return game.Do(paths.Select(p => "drag " + string.Join(" ", p.Solution.Select(t => $"{t.Point.Face}:{t.Point.X}:{t.Point.Y}"))).ToArray());
-        }
-
         private static string Cube(string look) => look.Substring(look.IndexOf("Face 0", StringComparison.Ordinal));
 
         // ---------------------------------------------------------------- J5 hints
@@ -217,9 +210,9 @@ namespace Game.Tests
             {
                 Assert.Equal(new Rect(0, 0, 1536, 2048), App.current.gameCamera.pixelRect);
                 game.Do("click Play", "click Starter", "click 1");
-                Solve(game);
+                game.SolveShown();
                 game.Do("click Next");
-                Solve(game);
+                game.SolveShown();
                 game.Do(Wait(AdsManager.current.interstitialDisplayTimes[0] - Time.time));
 
                 string titleWhenShown = null;
@@ -231,7 +224,7 @@ namespace Game.Tests
                 Assert.Equal("Starter 2", titleWhenShown);
                 Assert.Contains("Text Title: Starter 3", next);
                 Assert.DoesNotContain("Puzzle Perfect", next);
-                Solve(game);
+                game.SolveShown();
                 Assert.DoesNotContain("ad: interstitial", game.Do("click Next"));
             }
         }

@@ -14,13 +14,12 @@ namespace Game.Tests
         /// <summary>The drag along the stored solution of the shown puzzle's n-th colour.</summary>
         private static string Solve(int color)
         {
-            var path = App.current.gameCube.displayedPuzzle.Paths.Single(p => p.Color == color);
-            return "drag " + string.Join(" ", path.Solution.Select(t => t.Point.Face + ":" + t.Point.X + ":" + t.Point.Y));
+            return Game.Drag(App.current.gameCube.displayedPuzzle.Paths.Single(p => p.Color == color));
         }
 
         internal static string[] SolveAll()
         {
-            return App.current.gameCube.displayedPuzzle.Paths.Select(p => Solve(p.Color)).ToArray();
+            return App.current.gameCube.displayedPuzzle.Paths.Select(Game.Drag).ToArray();
         }
 
         /// <summary>The pipes and dots on the cube (not the empty tiles) have the colours of that puzzle theme.</summary>

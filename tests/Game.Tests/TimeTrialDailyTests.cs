@@ -13,12 +13,6 @@ namespace Game.Tests
     {
         private static CubePuzzle Shown => App.current.gameCube.displayedPuzzle;
 
-        /// <summary>Drags along the stored solution of every path of the puzzle shown.</summary>
-        private static void Solve(Game game)
-        {
-            game.Do(Shown.Paths.Select(p => "drag " + string.Join(" ", p.Solution.Select(t => t.Point.Face + ":" + t.Point.X + ":" + t.Point.Y))).ToArray());
-        }
-
         private static int SecondsLeft => int.Parse(App.current.gameScreen.textTimeLeft.text.Split(':')[1]);
 
         [Fact]
@@ -27,14 +21,14 @@ namespace Game.Tests
             using (var game = new Game())
             {
                 game.Do("click Time Trial", "click Medium", "click 30 seconds");
-                Solve(game);
+                game.SolveShown();
                 game.Do("back", "click 30 seconds");                    // leaving mid-trial: a new trial
                 var look = game.Look();
                 Assert.Contains("Text Title: Level 1", look);
                 Assert.DoesNotContain("Text Moves", look);
                 Assert.Contains("Button Previous \"<\" (disabled)", look);
                 var first = Shown;
-                Solve(game);
+                game.SolveShown();
                 Assert.NotSame(first, Shown);                            // the next random level
                 Assert.Contains("Text Title: Level 2", game.Look());
                 var timer = App.current.gameScreen.textTimeLeft;
@@ -85,7 +79,7 @@ namespace Game.Tests
             {
                 PlayerProgressManager.current.TimeTrial_SetBestStreak(1, 30, 1);
                 game.Do("click Time Trial", "click Easy", "click 30 seconds");
-                Solve(game);
+                game.SolveShown();
                 var look = game.Do("wait 30", "look");
                 Assert.Contains("Text Message: You solved 1 puzzles in 30 Seconds", look);
                 Assert.Contains("Text Title: Time's Up", look);
@@ -110,7 +104,7 @@ namespace Game.Tests
                 Assert.Equal(shown, game.Do("back", "click 1", "look")); // the same every time that day
                 for (int level = 0; level < 6; level++)
                 {
-                    Solve(game);
+                    game.SolveShown();
                     game.Do("click Next");
                 }
                 look = game.Look();
