@@ -81,6 +81,7 @@ public class ScreenGame : TweenGUIScreen
         // Each subscription here has a matching unsubscribe in OnDisappearing.
         DataManager.current.soundsEnabled.ValueChanged += UpdateSettingsPanelUi;
         ScreenSizeObserver.current.SizeChanged += OnScreenSizeChanged;
+        PuzzleThemeManager.current.ThemeChanged += RecreateCube;
         UpdateSettingsPanelUi();
     }
 
@@ -96,6 +97,7 @@ public class ScreenGame : TweenGUIScreen
         Screen.sleepTimeout = SleepTimeout.SystemSetting;
         DataManager.current.soundsEnabled.ValueChanged -= UpdateSettingsPanelUi;
         ScreenSizeObserver.current.SizeChanged -= OnScreenSizeChanged;
+        PuzzleThemeManager.current.ThemeChanged -= RecreateCube;
     }
 
     public int bestMoves

@@ -213,6 +213,7 @@ public class ScrollRectPager : MonoBehaviour, IBeginDragHandler, IDragHandler, I
 	public void Initialize(int newPageCount)
 	{
 		if (container == null) return;
+		int shownPage = currentPage;
 
 		// Compute and apply page size
 		ComputePageSize();
@@ -245,6 +246,8 @@ public class ScrollRectPager : MonoBehaviour, IBeginDragHandler, IDragHandler, I
 		container.sizeDelta = new Vector2(container.sizeDelta.x + missingWidth, container.sizeDelta.y);
 
 		scrollRect.horizontalNormalizedPosition = 0;
+		// A re-layout keeps the page shown; a new pack is put on its first page by the browser.
+		if (pageCount > 0) ScrollToPage(shownPage, false);
 	}
 	#endregion
 

@@ -200,13 +200,16 @@ namespace Game.Tests
         [Fact]
         public void EachPackResumesAtItsOwnLastOpenedLevel()
         {
-            using (var game = new Game())
+            string data = Game.Fresh(), cloud = Game.Fresh();
+            using (var game = new Game(data, cloud))
             {
                 game.Do("click Play", "click Starter", "swipe Pager -600", "click 45", "back", "back");
                 game.Do("click Easy", "swipe Pager -600", "swipe Pager -600", "click 70", "back", "back");
                 Assert.Equal(31, Cells(game.Do("click Starter", "look")).First());
                 Assert.Equal(61, Cells(game.Do("back", "click Easy", "look")).First());
             }
+            using (var game = new Game(data, cloud))
+                Assert.Equal(31, Cells(game.Do("click Play", "click Starter", "look")).First());
         }
 
         [Fact]

@@ -49,6 +49,22 @@ namespace Game.Tests
             Assert.Equal(1, puzzle.At("0cc").DotColor);
         }
 
+        [Fact]
+        public void ADotLetGoAloneIsRemovedWithItsColourAndSolution()
+        {
+            var puzzle = Puzzles.Cube("A../.../..A", "A(0aa0ba0ca0cb0cc)");
+            puzzle.EditingMode = true;
+            puzzle.EditingColor = 2;
+
+            puzzle.Draw("0bb");
+            Assert.Equal(1, puzzle.TotalPaths);
+            Assert.Equal(TileType.Empty, puzzle.At("0bb").Type);
+
+            puzzle.EditingColor = 1;
+            puzzle.Draw("0aa");
+            Assert.Equal(0, puzzle.TotalPaths);
+        }
+
         [Theory]
         [InlineData(EditingTool.Block)]
         [InlineData(EditingTool.Bridge)]

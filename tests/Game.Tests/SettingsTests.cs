@@ -53,8 +53,9 @@ namespace Game.Tests
                 Assert.Contains("Text Moves: 1", look);
 
                 AssertCubeColors(0);
-                game.Do("click Theme", Solve(2));
+                game.Do("click Theme");
                 AssertCubeColors(1);
+                Assert.Equal(cube, Scene.CubeView());
 
                 Assert.DoesNotContain("Button Sound", game.Do("click Settings", "look"));
             }

@@ -670,6 +670,7 @@ namespace GarleVia.Libraries.Flow3D
 
 				path.Clear();
 				path.ClearSolution();
+				_paths.Remove(SelectedColor);
 			}
 
 			UpdatePuzzleData();
@@ -922,7 +923,7 @@ namespace GarleVia.Libraries.Flow3D
 			firstTile.DotColor = color;
 			lastTile.DotColor = color;
 
-			GetOrCreatePath(color).Solution = path.ToArray();
+			GetOrCreatePath(color).Solution = path.ToList();
 
 			for (var i = 0; i < path.Count - 1; i++)
 			{
