@@ -18,10 +18,13 @@ public static class Program
 
     /// <summary>
     /// The data folders come from GAME_DATA_DIR and GAME_CLOUD_DIR (read by the stand-in); the
-    /// server from GAME_SERVER_URL, else this machine.
+    /// server from GAME_SERVER_URL, else this machine; the phone's screen from GAME_SCREEN
+    /// (<width>x<height>), else 1080x1920.
     /// </summary>
     public static void Configure()
     {
         LRServerApi.BaseServerApiURL = Environment.GetEnvironmentVariable("GAME_SERVER_URL") ?? "http://127.0.0.1:5080/api/";
+        var screen = Environment.GetEnvironmentVariable("GAME_SCREEN")?.Split('x');
+        if (screen != null) Device.SetScreen(int.Parse(screen[0]), int.Parse(screen[1]));
     }
 }

@@ -17,12 +17,13 @@ namespace Game.Tests
         public readonly Player Player = new Player(TextReader.Null);
         public readonly string DataDir, CloudDir;
 
-        public Game(string dataDir = null, string cloudDir = null, Action beforeStart = null)
+        public Game(string dataDir = null, string cloudDir = null, Action beforeStart = null, string screen = null)
         {
             DataDir = dataDir ?? Fresh();
             CloudDir = cloudDir ?? Fresh();
             Environment.SetEnvironmentVariable("GAME_DATA_DIR", DataDir);
             Environment.SetEnvironmentVariable("GAME_CLOUD_DIR", CloudDir);
+            Environment.SetEnvironmentVariable("GAME_SCREEN", screen);
             World.Reset();
             ResetGameStatics();
             World.Out = _out;

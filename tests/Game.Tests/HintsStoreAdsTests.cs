@@ -15,7 +15,7 @@ namespace Game.Tests
     /// </summary>
     public class HintsStoreAdsTests
     {
-        private static void Tablet() => Device.SetScreen(1536, 2048);
+        private const string Tablet = "1536x2048";
 
         private static string Wait(float seconds) => "wait " + seconds.ToString(CultureInfo.InvariantCulture);
 
@@ -206,7 +206,7 @@ namespace Game.Tests
         [Fact]
         public void J9_OnATabletNextShowsAnInterstitialAfterTwoSolvedPuzzlesAndTheFirstDisplayTime()
         {
-            using (var game = new Game(beforeStart: Tablet))
+            using (var game = new Game(screen: Tablet))
             {
                 Assert.Equal(new Rect(0, 0, 1536, 2048), App.current.gameCamera.pixelRect);
                 game.Do("click Play", "click Starter", "click 1");
@@ -240,7 +240,7 @@ namespace Game.Tests
         [Fact]
         public void InterstitialsFollowTheDisplayTimesTheFirstLaunchDelayAndTheSessionLimit()
         {
-            using (var game = new Game(beforeStart: Tablet))
+            using (var game = new Game(screen: Tablet))
             {
                 var ads = AdsManager.current;
                 ads.firstAppLaunchExtraInterstitialDelay = 30;

@@ -20,7 +20,7 @@ namespace Game.Tests
         {
             using (var game = new Game())
             {
-                game.Do("click Time Trial", "click Medium", "click 30 seconds");
+                game.Do("click Time Trial", "click Easy", "click 30 seconds");
                 game.SolveShown();
                 game.Do("back", "click 30 seconds");                    // leaving mid-trial: a new trial
                 var look = game.Look();

@@ -53,6 +53,9 @@ namespace StandIn
             return true;
         }
 
+        /// <summary>The back key on the open dialog: chooses its last action (its cancel button); false when none is open.</summary>
+        public static bool Cancel() => Top != null && Choose(Labels.LastOrDefault());
+
         internal static void Open(MNPopup popup)
         {
             Shown.Add(popup);

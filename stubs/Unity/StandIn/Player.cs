@@ -17,6 +17,7 @@ namespace StandIn
         private readonly List<Func<string>> views = new List<Func<string>>();
         private readonly List<Func<string, Vector2?>> pointNames = new List<Func<string, Vector2?>>();
         private const int SwipeSteps = 10;
+        private const int StepRestFrames = 18;
 
         public Player(TextReader input) { this.input = input; }
 
@@ -51,7 +52,8 @@ namespace StandIn
                 case "release": Device.Release(); World.Run(1); break;
                 case "drag": Drag(rest); break;
                 case "swipe": Swipe(rest); break;
-                case "back": Device.Key(KeyCode.Escape); World.Run(1); break;
+                // An open native dialog takes the back key, as on Android.
+                case "back": if (!NativeDialog.Cancel()) Device.Key(KeyCode.Escape); World.Run(1); break;
                 case "wait":
                     if (float.TryParse(rest, NumberStyles.Float, CultureInfo.InvariantCulture, out var s) && s >= 0) World.Run(s);
                     else World.Print("unknown command: " + line + " (wait <seconds>)");
@@ -111,7 +113,9 @@ namespace StandIn
             Device.Press(points[0]);
             Frames(3);
             // Each later point is found again when the finger gets there: what it names may have moved (a turning cube).
-            for (int i = 1; i < names.Length; i++) { Device.Move(Point(names[i]) ?? points[i]); Follow(names[i]); }
+            // The finger then rests there past the game's 0.3 s quick-finger corrections (GameCube), so the drag draws
+            // the route it names.
+            for (int i = 1; i < names.Length; i++) { Device.Move(Point(names[i]) ?? points[i]); Follow(names[i]); Frames(StepRestFrames); }
             Device.Release();
             World.Run(1);
         }
