@@ -163,6 +163,24 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ASaveOverADamagedProgressFileWritesItAfresh()
+        {
+            string data, cloud;
+            using (var game = new Game())
+            {
+                (data, cloud) = (game.DataDir, game.CloudDir);
+                PlayerProgressManager.current.UpdateLevelStatus("starter", 0, 4, 3);
+                File.WriteAllText(System.IO.Path.Combine(data, "player_progress"), "damaged");
+                PlayerProgressManager.current.UpdateLevelStatus("starter", 1, 6, 2);
+            }
+            using (new Game(data, cloud))
+            {
+                Assert.Equal(3, PlayerProgressManager.current.GetLevelStatus("starter", 0).Stars);
+                Assert.Equal(2, PlayerProgressManager.current.GetLevelStatus("starter", 1).Stars);
+            }
+        }
+
+        [Fact]
         public void SocialCacheSendsOnlyBetterValuesAndCountsSamples()
         {
             using (new Game())

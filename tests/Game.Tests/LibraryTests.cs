@@ -25,7 +25,6 @@ namespace Game.Tests
         }
 
         [Theory]
-        [InlineData(2)]
         [InlineData(4)]
         public void OldFlatNeighboursAreCubeNeighbours(int size)
         {

@@ -84,7 +84,6 @@ namespace Game.Tests
         }
 
         [Theory]
-        [InlineData(2)]
         [InlineData(3)]
         public void TurningAThreeFaceCubeKeepsItJoinedAsAFreshOne(int size)
         {

@@ -75,6 +75,7 @@ namespace Game.Tests
                     var after = game.Do("click Read More", "look");
                     Assert.Contains("url: https://example.com/cubepuzzle/news", after);
                     Assert.Contains("Text Title: Packs", after);
+                    Assert.DoesNotContain("New puzzles!", game.Do("back", "look")); // the message is not on the back stack
                 }
                 using (var game = new Game(data, cloud))
                 {

@@ -101,6 +101,7 @@ namespace Game.Tests
                 Func<CubePuzzle, string> dots = p => string.Join(" ", p.AllTiles.Where(t => t.Type == TileType.Dot).Select(t => t.Point.ToString()).OrderBy(s => s));
                 Assert.NotEqual(dots(source), dots(Shown));              // turned
                 var shown = game.Look();
+                Assert.Contains("Button Previous \"<\" (disabled)", shown); // the first level of the pack
                 Assert.Equal(shown, game.Do("back", "click 1", "look")); // the same every time that day
                 for (int level = 0; level < 6; level++)
                 {

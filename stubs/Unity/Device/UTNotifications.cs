@@ -1,4 +1,4 @@
-// Stand-in for the UTNotifications plugin's Manager: scheduled local notifications kept by id (same id replaces) and printed.
+// Stand-in for the UTNotifications plugin's Manager: scheduled local notifications printed.
 using System;
 using System.Collections.Generic;
 
@@ -7,9 +7,6 @@ namespace UTNotifications
     public class Manager
     {
         private static Manager _instance;
-
-        /// <summary>The scheduled notifications, by id (what the phone would show later).</summary>
-        internal readonly Dictionary<int, string> Scheduled = new Dictionary<int, string>();
 
         static Manager()
         {
@@ -30,7 +27,6 @@ namespace UTNotifications
             IDictionary<string, string> userData = null, string notificationProfile = null, int badgeNumber = -1)
         {
             var line = "notification: " + id + " at " + triggerDateTime.ToString("yyyy-MM-dd HH:mm") + ": " + title + " - " + text;
-            Scheduled[id] = line;
             StandIn.World.Print(line);
         }
     }

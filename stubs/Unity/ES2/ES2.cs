@@ -106,9 +106,7 @@ public static class ES2
         string path = PathOf(identifier);
         Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(path)));
         byte[] bytes = settings.encrypt ? Encrypt(text, settings.encryptionPassword) : Encoding.UTF8.GetBytes(text);
-        // Written beside the file and moved over it, so a failed write leaves the old file whole.
-        File.WriteAllBytes(path + ".tmp", bytes);
-        File.Move(path + ".tmp", path, true);
+        File.WriteAllBytes(path, bytes);
     }
 
     private static Aes MakeAes(string password)

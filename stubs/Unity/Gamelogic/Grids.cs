@@ -22,7 +22,6 @@ namespace Gamelogic.Grids
         public bool Equals(RectPoint other) => X == other.X && Y == other.Y;
         public override bool Equals(object obj) => obj is RectPoint p && Equals(p);
         public override int GetHashCode() => HashCode.Combine(X, Y);
-        public override string ToString() => $"({X}, {Y})";
     }
 
     /// <summary>A set of grid points (what a map is aligned to).</summary>

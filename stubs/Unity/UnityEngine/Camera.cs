@@ -10,7 +10,7 @@ namespace UnityEngine
         Rect? pixels;
         public bool orthographic { get; set; }
         public float orthographicSize { get; set; } = 5;
-        internal float fieldOfView = 60, nearClipPlane = 0.3f;
+        internal float nearClipPlane = 0.3f;
         public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0);
         public Rect rect { get; set; } = new Rect(0, 0, 1, 1);
         public Rect pixelRect
@@ -19,24 +19,23 @@ namespace UnityEngine
             set { pixels = value; rect = new Rect(value.x / Screen.width, value.y / Screen.height, value.width / Screen.width, value.height / Screen.height); }
         }
         float Aspect { get { var p = pixelRect; return p.height == 0 ? 1 : p.width / p.height; } }
-        float HalfHeight(float depth) => orthographic ? orthographicSize : depth * (float)Math.Tan(fieldOfView * Math.PI / 360);
 
         public Vector3 WorldToScreenPoint(Vector3 position)
         {
             var l = Quaternion.Inverse(transform.rotation) * (position - transform.position);
-            float h = HalfHeight(l.z), w = h * Aspect; var p = pixelRect;
+            float h = orthographicSize, w = h * Aspect; var p = pixelRect;
             return new Vector3(p.x + (l.x / w + 1) / 2 * p.width, p.y + (l.y / h + 1) / 2 * p.height, l.z);
         }
         public Vector3 ScreenToWorldPoint(Vector3 position)
         {
-            var p = pixelRect; float h = HalfHeight(position.z), w = h * Aspect;
+            var p = pixelRect; float h = orthographicSize, w = h * Aspect;
             var l = new Vector3(((position.x - p.x) / p.width * 2 - 1) * w, ((position.y - p.y) / p.height * 2 - 1) * h, position.z);
             return transform.position + transform.rotation * l;
         }
         public Ray ScreenPointToRay(Vector3 pos)
         {
             var origin = ScreenToWorldPoint(new Vector3(pos.x, pos.y, nearClipPlane));
-            return new Ray(origin, orthographic ? transform.forward : origin - transform.position);
+            return new Ray(origin, transform.forward);
         }
     }
 

@@ -182,7 +182,6 @@ namespace UnityEngine
         public float xMin => x;
         public float yMin => y;
         public float xMax => x + w;
-        internal float yMax => y + h;
         public bool Equals(Rect o) => x == o.x && y == o.y && w == o.w && h == o.h;
         public override bool Equals(object o) => o is Rect r && Equals(r);
         public override int GetHashCode() => HashCode.Combine(x, y, w, h);

@@ -1,24 +1,20 @@
 // Stand-in for Unity's rendering and audio types (Mesh, MeshFilter, Renderer, MeshRenderer, SpriteRenderer, Material, Sprite, TextMesh, TextAsset, Audio*): values kept, nothing drawn or played.
 using System.Collections.Generic;
-using System.Linq;
 using System.Text;
 
 namespace UnityEngine
 {
     public sealed class Mesh : Object
     {
-        internal List<Vector3> Vertices = new List<Vector3> { new Vector3(-0.5f, -0.5f, 0), new Vector3(0.5f, -0.5f, 0), new Vector3(-0.5f, 0.5f, 0), new Vector3(0.5f, 0.5f, 0) };
-        internal List<Vector2> UVs = new List<Vector2> { new Vector2(0, 0), new Vector2(1, 0), new Vector2(0, 1), new Vector2(1, 1) };
-        internal List<int> Triangles = new List<int> { 0, 3, 1, 3, 0, 2 };
         internal object Owner;
         Color[] cols = new Color[0];
         public Mesh() { name = ""; }
         public Color[] colors { get => (Color[])cols.Clone(); set => cols = value == null ? new Color[0] : (Color[])value.Clone(); }
-        public void Clear() { Vertices = new List<Vector3>(); UVs = new List<Vector2>(); Triangles = new List<int>(); cols = new Color[0]; }
-        public void SetVertices(List<Vector3> inVertices) => Vertices = inVertices.ToList();
-        public void SetUVs(int channel, List<Vector2> uvs) => UVs = uvs.ToList();
-        public void SetTriangles(List<int> triangles, int submesh) => Triangles = triangles.ToList();
-        internal Mesh Copy(object owner) => new Mesh { name = name + " Instance", Vertices = Vertices.ToList(), UVs = UVs.ToList(), Triangles = Triangles.ToList(), cols = cols, Owner = owner };
+        public void Clear() { cols = new Color[0]; }
+        public void SetVertices(List<Vector3> inVertices) { }
+        public void SetUVs(int channel, List<Vector2> uvs) { }
+        public void SetTriangles(List<int> triangles, int submesh) { }
+        internal Mesh Copy(object owner) => new Mesh { name = name + " Instance", cols = cols, Owner = owner };
     }
 
     public sealed class MeshFilter : Component
@@ -71,9 +67,7 @@ namespace UnityEngine
     public sealed class AudioClip : Object { public AudioClip() { name = ""; } }
     public sealed class AudioSource : Behaviour
     {
-        internal int PlayCount;
-        internal AudioClip LastClip;
         public float pitch { get; set; } = 1;
-        public void PlayOneShot(AudioClip clip) { PlayCount++; LastClip = clip; }
+        public void PlayOneShot(AudioClip clip) { }
     }
 }

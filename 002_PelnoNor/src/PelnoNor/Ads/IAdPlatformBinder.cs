@@ -9,7 +9,6 @@ namespace PelnoNor.Ads
     {
         bool SupportsBanners { get; }
         bool SupportsInterstitials { get; }
-        bool SupportsRewardedVideos { get; }
 
         /// <summary>
         /// Returns the banner height in dp, 0 when no banner shows.
@@ -20,7 +19,6 @@ namespace PelnoNor.Ads
         bool CanShowInterstitial(string adIdentifier);
         void ShowInterstitial(Action dismissCallback, string adIdentifier);
 
-        void LoadRewardedVideo(string adIdentifier);
         bool CanShowRewardedVideo(string adIdentifier);
 
         /// <summary>

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -24,7 +23,7 @@ namespace PelnoNor.Utils
                 EnsureInitialized();
                 if (_free.Count == 0)
                 {
-                    Grow(Math.Max(1, increment));
+                    Grow(increment);
                 }
 
                 return _free.Pop();

@@ -1,5 +1,3 @@
-using System;
-
 namespace GarleVia.Libraries.Flow3D
 {
 	/// <summary>
@@ -25,9 +23,6 @@ namespace GarleVia.Libraries.Flow3D
 		/// </summary>
 		public static CubePoint FromOld2DPoint(int x, int y, int size)
 		{
-			if (x < size && y >= size)
-				throw new ArgumentException("No face at " + x + "," + y);
-
 			return new CubePoint(y >= size ? 2 : (x >= size ? 1 : 0), x % size, y % size);
 		}
 
