@@ -147,11 +147,9 @@ public static class Scene
         var go = Root("Cameras");
         var background = Node3D("Background Camera", go.transform).AddComponent<Camera>();
         background.transform.position = new Vector3(0, 0, -20);
-        background.orthographic = true;
         background.orthographicSize = 10;
         var game = Node3D("Game Camera", go.transform).AddComponent<Camera>();
         game.transform.position = new Vector3(0, 0, -10);
-        game.orthographic = true;
         game.orthographicSize = 5;
         background.gameObject.AddComponent<CameraManager>().gameCamera = game;
         Themed(background.gameObject, "Background");

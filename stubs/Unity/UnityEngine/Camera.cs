@@ -8,7 +8,6 @@ namespace UnityEngine
     public sealed class Camera : Behaviour
     {
         Rect? pixels;
-        public bool orthographic { get; set; }
         public float orthographicSize { get; set; } = 5;
         internal float nearClipPlane = 0.3f;
         public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0);
