@@ -76,6 +76,7 @@ namespace Game.Tests
 
             Assert.False(puzzle.Select(tile));
             Assert.True(isSet());
+            Assert.Equal(0, puzzle.TotalPaths);
             puzzle.Select(tile);
             Assert.False(isSet());
         }

@@ -471,7 +471,7 @@ namespace GarleVia.Libraries.Flow3D
 			if (color <= 0)
 				color = EditingColor;
 
-			var path = GetOrCreatePath(color);
+			var path = GetPath(color);
 			if (path != null)
 			{
 				if (path.Length >= 2 && path.FirstTile == tile)
@@ -509,6 +509,7 @@ namespace GarleVia.Libraries.Flow3D
 				return -1;
 			}
 
+			path = GetOrCreatePath(color);
 			if (path == null)
 				throw new Exception("path is null. Should not happen");
 
