@@ -93,7 +93,7 @@ public class AnimatedPipe : MonoBehaviour
         _cornersPool = cornersPool;
         _validMapValue = validMapValue;
         _pipeMap = pipeMap;
-        _material.color = new HSBColor(Random.value, Random.Range(0.4f, 1.0f), Random.Range(minAlpha, maxAlpha)).ToColor();
+        _material.color = new HSBColor(Random.value, Random.Range(0.4f, 1.0f), 1f, Random.Range(minAlpha, maxAlpha)).ToColor();
         _currentPosition = startingPoint;
         _currentDirection = Direction.GetRandomDirection();
         // A private copy is shuffled in place each step; shuffling the static array would reorder

@@ -105,9 +105,12 @@ public class AnimatedPipes : MonoBehaviour
         {
             _objectCount = 0;
             // A new marker value empties the grid logically. Because it is a byte it wraps after
-            // 255 runs, and on the wrap back to 0 cells never written still hold 0 and would read
-            // as occupied.
-            _validMapValue++;
+            // 255 runs; on the wrap the grid is cleared and 0, the value of a clear cell, skipped.
+            if (++_validMapValue == 0)
+            {
+                System.Array.Clear(_pipeMap, 0, _pipeMap.Length);
+                _validMapValue = 1;
+            }
             // Resetting both pool indexes reclaims every segment from the last run.
             pipesPool.SetIndex(0, true);
             cornersPool.SetIndex(0, true);

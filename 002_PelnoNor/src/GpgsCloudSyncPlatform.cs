@@ -78,10 +78,12 @@ public class GpgsCloudSyncPlatform : CloudSyncPlatform
                 {
                   if( status == SavedGameRequestStatus.Success )
                   {
-                    // Only one pending load is tracked; overlapping loads overwrite this, so the
-                    // sync date may belong to the other file.
-                    _nextRegisteredSavedGame = metadata;
-                    PlayGamesPlatform.Instance.SavedGame.ReadBinaryData( metadata, LoadSavedGame );
+                    // Set when this file's data arrives, so overlapping loads each record their own file.
+                    PlayGamesPlatform.Instance.SavedGame.ReadBinaryData( metadata, ( readStatus, data ) =>
+                    {
+                      _nextRegisteredSavedGame = metadata;
+                      LoadSavedGame( readStatus, data );
+                    } );
                   }
                 } );
   }

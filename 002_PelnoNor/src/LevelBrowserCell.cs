@@ -49,6 +49,7 @@ public class LevelBrowserCell : UIImageCell
     {
         textLevelNumber.text = string.Empty + levelNumber;
         _image.sprite = spriteStars[status.Stars];
+        _image.color = GetImageColor(status);
     }
 
     private Color GetImageColor(LevelStatus status)

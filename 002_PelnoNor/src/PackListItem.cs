@@ -67,7 +67,7 @@ public class PackListItem : MonoBehaviour
         if (locked)
         {
             // Shows how many more stars are needed, e.g. 30 required with 22 earned shows 8.
-            textDescription.text = string.Format(I2.Loc.ScriptLocalization.Format.Get_Stars_To_Unlock, "<color=FFF>" + (pack.StarsToUnlock - totalStars) + "</color>");
+            textDescription.text = string.Format(I2.Loc.ScriptLocalization.Format.Get_Stars_To_Unlock, "<color=#FFF>" + (pack.StarsToUnlock - totalStars) + "</color>");
             textStars.text = string.Empty;
             textPercent.text = string.Empty;
             imagePieProgress.fillAmount = 0;

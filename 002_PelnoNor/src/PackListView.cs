@@ -25,7 +25,9 @@ public class PackListView : MonoBehaviour
 
     public void DisplayPacks(IList<Entry> packs, PlayerProgressManager.ProgressInfo progress)
     {
-        // With no packs, the previous layout and item contents stay as they were.
+        // Rewinds the pool so items are reused from the start rather than appending after a
+        // previous call; with no packs, every item is hidden.
+        itemsPool.SetIndex(0, true);
         if (packs.Count == 0)
             return;
 
@@ -37,9 +39,6 @@ public class PackListView : MonoBehaviour
         int count = packs.Count;
         _itemTransforms = new RectTransform[count];
 
-        // Rewinds the pool so items are reused from the start rather than appending after a
-        // previous call.
-        itemsPool.SetIndex(0, true);
         float prefabXPosition = ((RectTransform)itemsPool.prefab.transform).anchoredPosition.x;
 
         for (int i = 0; i < count; i++)

@@ -66,8 +66,8 @@ public class PagerIndicator : MonoBehaviour
 
     private Vector3 PositionToScreenPoint(float position)
     {
-        // Maps 0..1 to a row around the centre, e.g. 3 pages spans -1 to 1 dot pitches; with
-        // integer division an even count is off-centre by half a pitch.
-        return _pageCount > 1 ? new Vector3((_movingDot.sizeDelta.x + dotsSpacing) * (-_pageCount / 2 + position * (_pageCount - 1)), 0, 0) : Vector3.zero;
+        // Maps 0..1 to a row around the centre, e.g. 3 pages spans -1 to 1 dot pitches, 2 pages
+        // -0.5 to 0.5.
+        return _pageCount > 1 ? new Vector3((_movingDot.sizeDelta.x + dotsSpacing) * (-(_pageCount - 1) / 2f + position * (_pageCount - 1)), 0, 0) : Vector3.zero;
     }
 }

@@ -344,9 +344,8 @@ public class PlayerProgressManager : MonoBehaviour, CloudSyncPlatform.ICallbacks
         {
             Debug.LogException(e);
         }
-        // Returns the incoming data unchanged as the resolved version, not the merged local
-        // progress.
-        return currentData;
+        // The resolved version is the merged progress, so neither side's results are lost.
+        return new CloudDataParser().PackPlayerProgress(playerProgress);
     }
 
     #endregion

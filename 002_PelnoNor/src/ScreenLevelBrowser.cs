@@ -287,7 +287,7 @@ public class ScreenLevelBrowser : TweenGUIScreen
 			if (page.pageIndex != currentlyTransitioningPage)
 			{
 				if (page.pageIndex < first || page.pageIndex > last)
-					page.pageIndex = -1;
+					page.Reset();
 			}
 		}
 

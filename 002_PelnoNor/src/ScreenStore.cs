@@ -170,6 +170,7 @@ public class ScreenStore : TweenGUIScreen
         // create free hint button animation
         _freeHintTween = new GoTweenFlow(new GoTweenCollectionConfig().setIterations(-1, GoLoopType.PingPong));
         _freeHintTween.insert(animFreeHintDelay, new GoTween(buttonFreeHint, animFreeHintDuration, new GoTweenConfig().scale(animFreeHintScale)));
+        Go.addTween(_freeHintTween);
         _freeHintTween.play();
     }
 

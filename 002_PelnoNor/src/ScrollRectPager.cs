@@ -90,7 +90,7 @@ public class ScrollRectPager : MonoBehaviour, IBeginDragHandler, IDragHandler, I
 	public int currentPage
 	{
 		// The small epsilon stops float error such as 0.99999 from truncating down a page.
-		get { return (int) (scrollRect.horizontalNormalizedPosition * (pageCount-1) + 1e-09f); }
+		get { return (int) (scrollRect.horizontalNormalizedPosition * (pageCount-1) + 1e-4f); }
 	}
 
 	/// <summary>
@@ -258,7 +258,9 @@ public class ScrollRectPager : MonoBehaviour, IBeginDragHandler, IDragHandler, I
 	/// <param name="animated">Should user smoothly go to it</param>
 	public void ScrollToPage(int page, bool animated)
 	{
-		// Clamped to 0..pageCount-1. With pageCount 0, this still indexes -1 and throws.
+		// Clamped to 0..pageCount-1. With pageCount 0 there is no page to go to.
+		if (pageCount == 0)
+			return;
 		if (page < 0)
 			page = 0;
 		if (page >= pageCount)

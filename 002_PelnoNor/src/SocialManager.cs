@@ -198,6 +198,6 @@ public class SocialManager : MonoBehaviour
   {
     if( IsGPGS ) PlayGamesPlatform.Instance.SignOut();
 
-    _cache.rejectedAuth = false;
+    _cache.rejectedAuth = true;
   }
 }

@@ -24,10 +24,12 @@ public class UIDipScaler : MonoBehaviour {
 		
 		// Apply minimal limit to fit size
 		if (maxSize.x > fitSize.x)
-			maxSize = fitSize;
+			maxSize.x = fitSize.x;
+		if (maxSize.y > fitSize.y)
+			maxSize.y = fitSize.y;
 		
 		// For example, a 400 px target width with a 200-unit reference container gives a scale
-		// factor of 2.
-		canvas.scaleFactor = maxSize.x / referenceSize.x;
+		// factor of 2; the height limits it where the container would not fit.
+		canvas.scaleFactor = Mathf.Min(maxSize.x / referenceSize.x, maxSize.y / referenceSize.y);
 	}
 }

@@ -89,6 +89,20 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ASignOutLastsOverARestart()
+        {
+            string data, cloud;
+            using (var game = new Game())
+            {
+                (data, cloud) = (game.DataDir, game.CloudDir);
+                Assert.Contains("social: signed in", game.Output);
+                AppSocialManager.current.SignOut();
+            }
+            using (var game = new Game(data, cloud))
+                Assert.DoesNotContain("social: signed in", game.Output);
+        }
+
+        [Fact]
         public void WinsAndTimeTrialsReportOnlyImprovements()
         {
             using (var game = new Game())

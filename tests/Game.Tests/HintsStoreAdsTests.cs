@@ -229,6 +229,35 @@ namespace Game.Tests
             }
         }
 
+        [Fact]
+        public void AnInterstitialThatFailedToLoadAtStartIsLoadedAgainLater()
+        {
+            using (var game = new Game(screen: Tablet, beforeStart: () => Device.NoAdFill = true))
+            {
+                Device.NoAdFill = false;
+                DataManager.current.puzzlesSolvedThisSession = 2;
+                game.Do("wait 60");
+                AdsManager.current.ShowInterstitialIfReady(null, () => { });
+                Assert.DoesNotContain("ad: interstitial", game.Output);
+                AdsManager.current.ShowInterstitialIfReady(null, () => { });
+                Assert.Contains("ad: interstitial", game.Output);
+            }
+        }
+
+        [Fact]
+        public void TheAdsLibraryPicksABannerProfileOnThePhone()
+        {
+            using (var game = new Game())
+            {
+                var ads = new GameObject("Ads").AddComponent<PelnoNor.Ads.AdsManager>();
+                ads.adProfiles = new[] { new PelnoNor.Ads.AdsManager.AdProfile { name = "Bottom", weight = 1, bannerPlacement = PelnoNor.Ads.AdsManager.AdProfile.BannerPlacement.Bottom } };
+                ads.bannerBottomIds = new PelnoNor.Ads.AdsManager.AdmobIdentifiers { android = "bottom" };
+                ads.gameCameras = new Camera[0];
+                ads.allowBannersAboveScreenSizeRatio = 1.5f;
+                Assert.Contains("ad: banner 320x50 bottom shown (bottom)", game.Do("wait 0.1"));
+            }
+        }
+
         private sealed class Spy : StringWriter
         {
             private readonly TextWriter _to;

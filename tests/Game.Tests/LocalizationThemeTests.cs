@@ -178,6 +178,7 @@ namespace Game.Tests
                 float x = moving.localPosition.x;
                 game.Do("swipe Pager -600");
                 Assert.Equal(dots.GetChild(1).localPosition.x - dots.GetChild(0).localPosition.x, moving.localPosition.x - x, 2);
+                var pager = UnityEngine.Object.FindObjectOfType<ScrollRectPager>();
 
                 // dialogs: sized in dips, the content takes clicks, the background closes, the loading icon turns
                 game.Do("click 31");
@@ -193,6 +194,11 @@ namespace Game.Tests
                 won.GetComponent<DialogLoadingContainerHandler>().ShowLoadingContainer(false);
                 Assert.Contains("Title: Puzzle Perfect", game.Do("click DialogGameWon/Content", "look"));
                 Assert.DoesNotContain("Title: Puzzle Perfect", game.Do("click DialogGameWon", "look"));
+
+                // a page whose position falls a hair under its exact value in floats
+                pager.Initialize(12);
+                pager.ScrollToPage(7, false);
+                Assert.Equal(7, pager.currentPage);
             }
         }
 

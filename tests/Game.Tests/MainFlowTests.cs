@@ -33,6 +33,12 @@ namespace Game.Tests
                 int before = Active(App.current.animatedPipes.transform);
                 game.Do("wait 2");
                 Assert.True(Active(App.current.animatedPipes.transform) > before);
+                // faintly transparent and bright
+                MeshRenderer Shown(Transform t) => Enumerable.Range(0, t.childCount).Select(t.GetChild)
+                    .Select(c => c.gameObject.activeSelf ? c.GetComponent<MeshRenderer>() ?? Shown(c) : null).FirstOrDefault(r => r != null);
+                var pipe = Shown(App.current.animatedPipes.transform).sharedMaterial.color;
+                Assert.InRange(pipe.a, 0.1f, 0.2f);
+                Assert.Equal(1f, Mathf.Max(pipe.r, Mathf.Max(pipe.g, pipe.b)), 3);
             }
         }
 
@@ -52,6 +58,18 @@ namespace Game.Tests
                 look = game.Do("click 6 Sides", "look");
                 Assert.Equal(LevelPacks.Packs.Count(p => p.Category == PackCategory.SixSides && !p.Additional), Regex.Matches(look, "Description: .x.x.").Count);
                 Assert.DoesNotContain("Title: Starter", look);
+            }
+        }
+
+        [Fact]
+        public void J2_ALockedPackShowsTheStarsStillNeeded()
+        {
+            var pack = LevelPacks.GetBySku("simple");
+            using (var game = new Game())
+            {
+                pack.StarsToUnlock = 10;
+                try { Assert.Contains("Text Description: Get 10 more stars to unlock", game.Do("click Play", "look")); }
+                finally { pack.StarsToUnlock = 0; }
             }
         }
 
@@ -165,6 +183,23 @@ namespace Game.Tests
         }
 
         // ---------------------------------------------------------------- rules
+
+        [Fact]
+        public void APressOverTheUiIsSkippedWhileHeldInLongClickMode()
+        {
+            using (var game = new Game())
+            {
+                game.Do("click Play", "click Starter", "click 1");
+                var input = App.current.gameCube.inputController;
+                input.selectAfterLongClickOnly = input.noClickOverUI = true;
+                game.Do("press 2:1:2", "release", "wait 1");
+
+                Device.PointerOverUI = true;
+                var look = game.Do("press 2:1:2", "move 2:2:2", "release", "look");
+                Assert.Equal(0, Pipes(look));
+                Assert.Contains("Moves: 0", look);
+            }
+        }
 
         [Theory]
         [InlineData(2, 2)]

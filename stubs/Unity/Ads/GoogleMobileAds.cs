@@ -1,4 +1,4 @@
-// Stand-in for the AdMob plugin's GoogleMobileAds.Api: interstitials load at once, print on Show and close on the next frame; banners print shown/hidden.
+// Stand-in for the AdMob plugin's GoogleMobileAds.Api: interstitials load at once (or fail, with StandIn.Device.NoAdFill), print on Show and close on the next frame; banners print shown/hidden.
 using System;
 
 namespace GoogleMobileAds.Api
@@ -44,6 +44,11 @@ namespace GoogleMobileAds.Api
         }
     }
 
+    public class AdFailedToLoadEventArgs : EventArgs
+    {
+        public string Message { get; set; }
+    }
+
     public class InterstitialAd
     {
         private readonly string _adUnitId;
@@ -55,10 +60,17 @@ namespace GoogleMobileAds.Api
         }
 
         public event EventHandler<EventArgs> OnAdClosed;
+        public event EventHandler<AdFailedToLoadEventArgs> OnAdFailedToLoad;
 
         public void LoadAd(AdRequest request)
         {
-            _loaded = true;
+            _loaded = !StandIn.Device.NoAdFill;
+            if (!_loaded && OnAdFailedToLoad != null) OnAdFailedToLoad(this, new AdFailedToLoadEventArgs { Message = "No fill" });
+        }
+
+        public void Destroy()
+        {
+            _loaded = false;
         }
 
         public bool IsLoaded()

@@ -7,6 +7,8 @@ namespace StandIn
     public static class Device
     {
         public static bool PointerOverUI;
+        /// <summary>The ad network has no ad to give (as on a network error): interstitial loads fail.</summary>
+        public static bool NoAdFill;
         public static string AppVersion = "1.0";
 
         enum Kind { Press, Move, Release, Key }
@@ -38,7 +40,7 @@ namespace StandIn
 
         internal static void ResetInternal()
         {
-            queue.Clear(); PointerOverUI = false; AppVersion = "1.0";
+            queue.Clear(); PointerOverUI = NoAdFill = false; AppVersion = "1.0";
             Input.Position = default; Input.Held = Input.Down = Input.Up = false; Input.KeyReleased = null;
             SetScreen(1080, 1920, 320);
         }

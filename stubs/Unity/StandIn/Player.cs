@@ -201,9 +201,9 @@ namespace StandIn
 
         private static bool On(Component c) => !(c is Behaviour b) || b.enabled;
 
-        private static readonly Regex RichTags = new Regex(@"</?(b|i|size|color|material|quad)(=[^>]*)?>");
+        private static readonly Regex RichTags = new Regex(@"</?(b|i|size|material|quad)(=[^>]*)?>|<color=(#[0-9A-Fa-f]{3,8}|[a-z]+)>|</color>");
 
-        // The text as the screen shows it: rich-text tags dropped, one line.
+        // The text as the screen shows it: rich-text tags dropped (a colour that is not #hex or a name shows as typed), one line.
         private static string Shown(Text t)
         {
             var s = t.supportRichText ? RichTags.Replace(t.text, "") : t.text;

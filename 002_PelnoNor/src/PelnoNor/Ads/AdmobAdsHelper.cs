@@ -34,7 +34,7 @@ namespace PelnoNor.Ads
         public void LoadInterstitial(string adUnitId)
         {
             // Only one interstitial is held at a time, so a second load call is ignored until the
-            // current one has been shown.
+            // current one has been shown or has failed to load.
             if (string.IsNullOrEmpty(adUnitId) || _interstitial != null)
             {
                 return;
@@ -49,8 +49,10 @@ namespace PelnoNor.Ads
 
             _interstitial = new InterstitialAd(adUnitId);
             // The close handler is attached to this instance only; a later interstitial gets its
-            // own handler when it is loaded.
-            _interstitial.OnAdClosed += delegate(object s, EventArgs e) { DismissedInterstitial(this, EventArgs.Empty); };
+            // own handler when it is loaded. A closed or failed ad is destroyed; a failed one is also
+            // let go, so the next load makes a new one.
+            _interstitial.OnAdClosed += delegate(object s, EventArgs e) { DismissedInterstitial(this, EventArgs.Empty); ((InterstitialAd)s).Destroy(); };
+            _interstitial.OnAdFailedToLoad += delegate(object s, AdFailedToLoadEventArgs e) { ((InterstitialAd)s).Destroy(); _interstitial = null; };
             _interstitial.LoadAd(adRequestBuilder.Build());
         }
 

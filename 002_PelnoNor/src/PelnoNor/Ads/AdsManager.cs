@@ -118,7 +118,6 @@ namespace PelnoNor.Ads
         protected virtual void Start()
         {
             _adPlatform = AdPlatform.Admob;
-            SetUserSpecificConfiguration();
 
             switch (_adPlatform)
             {
@@ -128,6 +127,8 @@ namespace PelnoNor.Ads
 #endif
                     break;
             }
+            // After the binder is made, since the banner check asks it whether banners are supported.
+            SetUserSpecificConfiguration();
 
             // UnityAds play video ads
             string gameId = string.Empty;

@@ -46,10 +46,14 @@ namespace Assets.Scripts.Game
         private void Update()
         {
             // A press over UI is skipped when noClickOverUI is set, and the held button then
-            // reaches HandleMouseMove.
+            // neither selects nor cancels until the next press.
             if (Input.GetMouseButtonDown(0) && !(noClickOverUI && ScreenUtils.IsPointerOverUIObject()))
             {
                 HandleMouseDown(Input.mousePosition);
+            }
+            else if (Input.GetMouseButtonDown(0))
+            {
+                _noClickUntilNextMouseDown = true;
             }
             else if (Input.GetMouseButton(0))
             {
@@ -134,9 +138,6 @@ namespace Assets.Scripts.Game
         private void HandleMouseUp(Vector2 mousePosition)
         {
             hasActiveInput = false;
-            // Cleared before the test below, so that test always passes and cancellation fires on
-            // every release in long-click mode.
-            _isClicking = false;
 
             if (PerformUnselect != null)
             {
@@ -151,6 +152,8 @@ namespace Assets.Scripts.Game
                     LongClickCancelled(true);
                 }
             }
+            // Cleared after the test above, so a release after a long-click selection cancels nothing.
+            _isClicking = false;
         }
     }
 }

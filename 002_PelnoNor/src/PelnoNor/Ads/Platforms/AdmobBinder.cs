@@ -69,13 +69,13 @@ namespace PelnoNor.Ads.Platforms
             }
 
             int screenWidth;
-            AndroidJavaClass unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
+            using (AndroidJavaClass unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
             {
-                AndroidJavaObject metrics = new AndroidJavaObject("android.util.DisplayMetrics");
+                using (AndroidJavaObject metrics = new AndroidJavaObject("android.util.DisplayMetrics"))
+                using (AndroidJavaObject currentActivityObject = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity"))
+                using (AndroidJavaObject windowManager = currentActivityObject.Call<AndroidJavaObject>("getWindowManager"))
+                using (AndroidJavaObject display = windowManager.Call<AndroidJavaObject>("getDefaultDisplay"))
                 {
-                    AndroidJavaObject currentActivityObject = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
-                    AndroidJavaObject windowManager = currentActivityObject.Call<AndroidJavaObject>("getWindowManager");
-                    AndroidJavaObject display = windowManager.Call<AndroidJavaObject>("getDefaultDisplay");
                     display.Call("getMetrics", metrics);
                     int densityDpi = metrics.Get<int>("densityDpi");
                     // Converts pixels to density-independent units: a 1080 px wide screen at 480

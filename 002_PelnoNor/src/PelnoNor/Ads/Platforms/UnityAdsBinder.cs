@@ -104,7 +104,7 @@ namespace PelnoNor.Ads.Platforms
                 return false;
             }
 
-            if (Advertisement.IsReady() == false)
+            if (CanShowRewardedVideo(adIdentifier) == false)
             {
                 return false;
             }
