@@ -80,5 +80,19 @@ namespace Game.Tests
             puzzle.Select(tile);
             Assert.False(isSet());
         }
+
+        [Fact]
+        public void ARouteRunsOverATileWhoseBridgeWasRemoved()
+        {
+            var puzzle = Puzzles.Cube(".../.+./...");
+            puzzle.EditingMode = true;
+            puzzle.EditingTool = EditingTool.Bridge;
+            puzzle.EditingColor = 1;
+            puzzle.MaxPathfindingPathLength = 2;
+            puzzle.Select(puzzle.At("0bb"));
+            puzzle.EditingTool = EditingTool.Path;
+
+            Assert.True(puzzle.Draw("0aa", "0bb"));
+        }
     }
 }

@@ -504,6 +504,8 @@ namespace GarleVia.Libraries.Flow3D
 						tile.RemoveLinks();
 					else
 						tile.SetupCrossingBridge();
+
+					UpdateDijkstraGraph();
 				}
 
 				return -1;
