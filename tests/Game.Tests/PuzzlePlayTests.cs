@@ -91,6 +91,15 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ABridgeLetsEachPipeOnFromEitherSide()
+        {
+            var bridge = Puzzles.Cube(".../.+./...").At("0bb");
+
+            Assert.Equal(new[] { Direction.Left }, bridge.GetAllowedDirections(Direction.Right));
+            Assert.Equal(new[] { Direction.Top }, bridge.GetAllowedDirections(Direction.Bottom));
+        }
+
+        [Fact]
         public void AFinishedPipeCutsTheOtherColourWhereItCrossesIt()
         {
             var puzzle = Puzzles.Cube(".B./A.A/.B.");

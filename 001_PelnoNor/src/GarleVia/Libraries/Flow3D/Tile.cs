@@ -156,7 +156,8 @@ namespace GarleVia.Libraries.Flow3D
 		{
 			if (IsBridge)
 			{
-				return Links.Where(link => link.fromDirection == fromDirection).Select(link => link.toDirection).ToList();
+				return Links.Where(link => link.fromDirection == fromDirection || link.isTwoWay && link.toDirection == fromDirection)
+					.Select(link => link.fromDirection == fromDirection ? link.toDirection : link.fromDirection).ToList();
 			}
 
 			// The shared static list is returned, so callers must not modify it.
