@@ -71,6 +71,8 @@ namespace Game.Tests
                 ReadBinary(binaryV1, 0),
                 PuzzleParser.ParseLevelText(new StringReader("@FormatVersion=1\n2 #..A....A...\nA(bbcbcc)\n"), 0),
                 PuzzleParser.ParseLevelText(new StringReader("@FormatVersion=2\n2 #..A....A...\nA(0bb1ab2aa)\n"), 0),
+                PuzzleParser.ParseLevelText(new StringReader("@FormatVersion=1\n2 ............\n\n2 #..A....A...\nA(bbcbcc)\n"), 1),
+                PuzzleParser.ParseLevelText(new StringReader("@FormatVersion=2\n2 ............\n\n2 #..A....A...\nA(0bb1ab2aa)\n"), 1),
             };
 
             Assert.All(puzzles, puzzle => Assert.Equal(expected, PuzzleParser.ConvertSingleText(puzzle)));

@@ -440,10 +440,10 @@ namespace GarleVia.Libraries.Flow3D
 			}
 
 			// Skip to the level.
-			for (int i = 0; i < level; i++)
+			for (int i = 0; i < (version < 3 ? 2 : 1) * level; i++)
 			{
-				// Each level occupies exactly one line in v2 and v3. A v1 puzzle spans two lines,
-				// so skipping by level only lines up for v1 when level is 0.
+				// Each level occupies exactly one line in v3; a v1 or v2 puzzle spans two lines
+				// (the grid, then the paths).
 				reader.ReadLine();
 			}
 
