@@ -109,7 +109,7 @@ namespace PelnoNor.ScreenSystem
 
         /// <summary>
         /// Wrapping in a sequence lets callers set OnComplete on the wrapper without replacing
-        /// callbacks on the inner tween, such as the slide's OnStart.
+        /// callbacks on the inner tween.
         /// </summary>
         private static Tween MakeTweenWrapper(Tween tween)
         {

@@ -16,9 +16,10 @@ namespace PelnoNor.ScreenSystem
             get
             {
                 RectTransform rectTransform = transform as RectTransform;
+                // Set before the tween, which reads its start position when it starts.
+                rectTransform.anchoredPosition = _basePosition;
                 Tween t = rectTransform.DOAnchorPos(Vector2.zero, 0.5f)
                     .SetEase(Ease.OutCubic)
-                    .OnStart(() => rectTransform.anchoredPosition = _basePosition)
                     .Pause();
                 return t;
             }
