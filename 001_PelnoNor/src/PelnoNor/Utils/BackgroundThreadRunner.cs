@@ -79,8 +79,12 @@ namespace PelnoNor.Utils
 					Debug.LogException(ex);
 				}
 			}
-			// Reached after an exception too, so a failed run can be started again.
-			IsRunning = false;
+			finally
+			{
+				// Reached after an exception too, also one thrown by a handler, so a failed run can
+				// be started again.
+				IsRunning = false;
+			}
 		}
 
 		private class BackgroundWorkerWrapper : ICancellationRequester
