@@ -198,7 +198,7 @@ namespace GarleVia.Libraries.Flow3D
 				return ParseLevelBinary_V1(reader, level);
 			}
 			
-			if (packVersion != 2)
+			if (packVersion != ParserVersion)
 			{
 				throw new Exception("Parser version not supported");
 			}
@@ -278,7 +278,7 @@ namespace GarleVia.Libraries.Flow3D
 		{
 			// Eight bits matches TileCountBits in the writer, so a list holds at most 255 points.
 			// The same reader is used for blocks as well as bridges.
-			int bridgeCount = (int)reader.Read(8);
+			int bridgeCount = (int)reader.Read(TileCountBits);
 			var bridgePage = new List<CubePoint>(bridgeCount);
 			for (int i = 0; i < bridgeCount; i++)
 			{
