@@ -278,14 +278,14 @@ namespace GarleVia.Libraries.Flow3D
 		{
 			// Eight bits matches TileCountBits in the writer, so a list holds at most 255 points.
 			// The same reader is used for blocks as well as bridges.
-			int bridgeCount = (int)reader.Read(TileCountBits);
-			var bridgePage = new List<CubePoint>(bridgeCount);
-			for (int i = 0; i < bridgeCount; i++)
+			int pointCount = (int)reader.Read(TileCountBits);
+			var points = new List<CubePoint>(pointCount);
+			for (int i = 0; i < pointCount; i++)
 			{
-				bridgePage.Add(ReadPointBinary(reader));
+				points.Add(ReadPointBinary(reader));
 			}
 
-			return bridgePage;
+			return points;
 		}
 
 		private static void WritePointBinary(BitWriter writer, CubePoint point)
