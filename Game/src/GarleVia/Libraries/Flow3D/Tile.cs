@@ -230,13 +230,13 @@ namespace GarleVia.Libraries.Flow3D
 			switch (direction)
 			{
 				case Direction.Left:
-					return 0;
+					return NeighborIndex_Left;
 				case Direction.Top:
-					return 1;
+					return NeighborIndex_Top;
 				case Direction.Right:
-					return 2;
+					return NeighborIndex_Right;
 				case Direction.Bottom:
-					return 3;
+					return NeighborIndex_Bottom;
 				default:
 					throw new ArgumentException("Unexpected direction: " + direction, "direction");
 			}
@@ -246,13 +246,13 @@ namespace GarleVia.Libraries.Flow3D
 		{
 			switch (directionIndex)
 			{
-				case 0:
+				case NeighborIndex_Left:
 					return Direction.Left;
-				case 1:
+				case NeighborIndex_Top:
 					return Direction.Top;
-				case 2:
+				case NeighborIndex_Right:
 					return Direction.Right;
-				case 3:
+				case NeighborIndex_Bottom:
 					return Direction.Bottom;
 				default:
 					return Direction.Unknown;
