@@ -66,11 +66,11 @@ namespace PelnoNor.BrareLinServer
     {
       if( string.IsNullOrEmpty( _appId ) ) return;
 
-      // The reference point is 2000-01-01 UTC despite the variable name; the stored seconds are
+      // The reference point is 2000-01-01 UTC; the stored seconds are
       // relative to it, so changing it shifts every saved fetch time.
-      DateTime UnixEpoch = new DateTime( 2000, 1, 1, 0, 0, 0, DateTimeKind.Utc );
+      DateTime epoch2000 = new DateTime( 2000, 1, 1, 0, 0, 0, DateTimeKind.Utc );
 
-      DateTime lastFetchTime = UnixEpoch + TimeSpan.FromSeconds( _prefs.Get( PrefKeyLastFetchTime, 0L ) );
+      DateTime lastFetchTime = epoch2000 + TimeSpan.FromSeconds( _prefs.Get( PrefKeyLastFetchTime, 0L ) );
       DateTime now = DateTime.UtcNow;
 
       // A shorter forceInterval allows an earlier refetch; with no stored time the last fetch
@@ -80,7 +80,7 @@ namespace PelnoNor.BrareLinServer
 
       // The time is stored before the request, so a failed request still blocks retries until the
       // interval passes.
-      _prefs.Set( PrefKeyLastFetchTime, (long)( now - UnixEpoch ).TotalSeconds );
+      _prefs.Set( PrefKeyLastFetchTime, (long)( now - epoch2000 ).TotalSeconds );
 
       string url = string.Format( URL_RemoteConfigByAppId, _appId );
       var queryArgs = new Dictionary<string, object>
