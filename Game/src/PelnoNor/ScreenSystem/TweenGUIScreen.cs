@@ -37,9 +37,8 @@ namespace PelnoNor.ScreenSystem
         {
             get
             {
-                Tween t = DOTween.To(() => canvasGroup.alpha, v => canvasGroup.alpha = v, 1, 0.3f)
+                return DOTween.To(() => canvasGroup.alpha, v => canvasGroup.alpha = v, 1, 0.3f)
                     .Pause();
-                return t;
             }
         }
 

@@ -18,10 +18,9 @@ namespace PelnoNor.ScreenSystem
                 RectTransform rectTransform = transform as RectTransform;
                 // Set before the tween, which reads its start position when it starts.
                 rectTransform.anchoredPosition = _basePosition;
-                Tween t = rectTransform.DOAnchorPos(Vector2.zero, 0.5f)
+                return rectTransform.DOAnchorPos(Vector2.zero, 0.5f)
                     .SetEase(Ease.OutCubic)
                     .Pause();
-                return t;
             }
         }
 
@@ -29,10 +28,9 @@ namespace PelnoNor.ScreenSystem
         {
             get
             {
-                Tween t = (transform as RectTransform).DOAnchorPos(-_basePosition, 0.5f)
-                                                      .SetEase(Ease.OutCubic)
-                                                      .Pause();
-                return t;
+                return (transform as RectTransform).DOAnchorPos(-_basePosition, 0.5f)
+                                                   .SetEase(Ease.OutCubic)
+                                                   .Pause();
             }
         }
 
