@@ -147,7 +147,7 @@ public class AdsManager : MonoBehaviour
 		iOS = "YOUR_ADMOB_IOS_BANNER_BOTTOM_ID",
 	};
 
-	private static readonly AdmobIDsEntry AdmobInterstititialIDs = new AdmobIDsEntry()
+	private static readonly AdmobIDsEntry AdmobInterstitialIDs = new AdmobIDsEntry()
 	{
 		android = "YOUR_ADMOB_ANDROID_INTERSTITIAL_ID",
 		iOS = "YOUR_ADMOB_IOS_INTERSTITIAL_ID"
@@ -324,7 +324,7 @@ public class AdsManager : MonoBehaviour
 			switch (_adsSdk)
 			{
 				case AdsSdk.Admob:
-					_admobAdsHelper.LoadInterstitial(AdmobInterstititialIDs.currentPlatformId);
+					_admobAdsHelper.LoadInterstitial(AdmobInterstitialIDs.currentPlatformId);
 					break;
 				case AdsSdk.Chartboost:
 					Chartboost.cacheInterstitial(CBLocation.LevelComplete);
