@@ -628,9 +628,8 @@ public class AdsManager : MonoBehaviour
 				{
 					_adProfile = profile;
 
-					var eventName = AdProfileAnalyticsEventName;
 					var parameters = new Dictionary<string, object>() { { "AdProfile", _adProfile.Name } };
-					Analytics.CustomEvent(eventName, parameters);
+					Analytics.CustomEvent(AdProfileAnalyticsEventName, parameters);
 					return;
 				}
 			}
