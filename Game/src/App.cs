@@ -433,8 +433,7 @@ public class App : BaseApp
 
     public void SendEmail()
     {
-        var store = @"?";
-        store = @"Google Play";
+        var store = @"Google Play";
 
         var url =
             $"mailto:{supportEmail}?subject={appName.Replace(" ", "%20")}%20{NativeUtils.AppVersionName}%20({store})";
@@ -443,12 +442,10 @@ public class App : BaseApp
 
     public void ShareGame()
     {
-        string url = null;
-        url = @"http://share.example/game";
-        var imagePath = shareImagePath;
+        string url = @"http://share.example/game";
         NativeUtils.Share(string.Empty,
             ScriptLocalization.Share_Message + "\n" + url,
-            imagePath
+            shareImagePath
             );
     }
 
