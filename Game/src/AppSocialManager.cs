@@ -108,9 +108,9 @@ public class AppSocialManager : SocialManager
     {
         // Three levels times each trial length; an attempt counts when its best streak is above
         // zero.
-        var total = 3 * ScreenTimeTrial.TrialTimes.Length;
+        var total = ScreenTimeTrial.MaxLevel * ScreenTimeTrial.TrialTimes.Length;
         var tryCount = 0;
-        for (var level = 1; level <= 3; level++)
+        for (var level = ScreenTimeTrial.MinLevel; level <= ScreenTimeTrial.MaxLevel; level++)
         {
             foreach (var seconds in ScreenTimeTrial.TrialTimes)
             {
