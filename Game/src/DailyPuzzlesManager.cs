@@ -192,10 +192,10 @@ public class DailyPuzzlesManager : MonoBehaviour
 		{
 			var nameLen = (int) br.Read(8);
 			var nameBytes = br.ReadBytes(nameLen);
-			var r = (int) br.Read(14);
-			var rn = (int) br.Read(16);
-			var str = Encoding.ASCII.GetString(nameBytes);
-			refs[i] = new DailyPuzzleRef { Sku = str, Number = r, RandomValue = rn };
+			var number = (int) br.Read(14);
+			var randomValue = (int) br.Read(16);
+			var sku = Encoding.ASCII.GetString(nameBytes);
+			refs[i] = new DailyPuzzleRef { Sku = sku, Number = number, RandomValue = randomValue };
 		}
 		
 		// Copy only the live items to the return value
