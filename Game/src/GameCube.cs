@@ -239,7 +239,7 @@ public class GameCube : MonoBehaviour
                         }
                     }
 
-                    var tileTransform = (Transform)Instantiate(tilePrefab);
+                    var tileTransform = Instantiate(tilePrefab);
                     var tile = tileTransform.GetComponent<CubeTile>();
 
                     tileTransform.parent = baseTileParent;
@@ -252,7 +252,7 @@ public class GameCube : MonoBehaviour
 
                     if (displayLabels && puzzleTile.Type == TileType.Dot)
                     {
-                        var labelTransform = (Transform)Instantiate(labelPrefab);
+                        var labelTransform = Instantiate(labelPrefab);
                         var labelText = labelTransform.GetComponent<TextMeshPro>();
 
                         var color = pathColors[puzzleTile.DotColor - 1];
@@ -630,7 +630,7 @@ public class GameCube : MonoBehaviour
 
     private Transform GetTileTransformAtScreenPosition(Vector3 position)
     {
-        var ray = gameCamera.ScreenPointToRay((Vector3)position);
+        var ray = gameCamera.ScreenPointToRay(position);
         RaycastHit hitInfo;
         if (Physics.Raycast(ray, out hitInfo) && hitInfo.transform.parent == baseTileParent.transform)
         {
