@@ -26,12 +26,12 @@ public sealed class LevelPacksMetadata
 			
 			info.TotalPuzzleCount += pack.LevelCount;
 			// Three stars per puzzle; a 150-level pack adds 450.
-			info.TotalStars += pack.LevelCount*3;
+			info.TotalStars += pack.LevelCount*App.StarsPerLevel;
 			// Additional packs count toward the overall totals but not the free-only ones.
 			if (!pack.Additional)
 			{
 				info.TotalPuzzleCount_FreeOnly += pack.LevelCount;
-				info.TotalStars_FreeOnly += pack.LevelCount*3;
+				info.TotalStars_FreeOnly += pack.LevelCount*App.StarsPerLevel;
 			}
 		}
 

@@ -89,7 +89,7 @@ public class PackListItem : MonoBehaviour
             textTitle.color = pack.Color;
             textDescription.text = pack.Description;
             // Maximum is three stars per level, e.g. 20 levels gives " / 60".
-            textStars.text = stars + (showMaxStars ? " / " + pack.LevelCount * 3 : string.Empty);
+            textStars.text = stars + (showMaxStars ? " / " + pack.LevelCount * App.StarsPerLevel : string.Empty);
             // A percent that rounds to 100 is shown without the percent sign.
             textPercent.text = percent >= 100 ? "100" : percent + " %";
             imagePieProgress.fillAmount = percent / 100f;

@@ -20,7 +20,7 @@ public sealed class LevelStatus
 	/// <summary> Whether this level is considered solved by the player. </summary>
 	public bool IsSolved { get { return Stars > 0; } }
 	/// <summary>Whether this is considered a perfect solve.</summary>
-	public bool IsPerfect { get { return Stars == 3; } }
+	public bool IsPerfect { get { return Stars == App.StarsPerLevel; } }
 
 	/// <summary> Update the best result with the provided data. This is used when sync'ing over the cloud. </summary>
 	public void MergeResult(int bestMoves, int stars)
