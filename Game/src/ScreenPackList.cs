@@ -103,16 +103,16 @@ public class ScreenPackList : TweenGUIScreen
 
 		if (showList == packListBasic)
 		{
-			HihglightButton(buttonBasic);
+			HighlightButton(buttonBasic);
 		}
 		else if (showList == packList6Sides)
 		{
-			HihglightButton(button6Sides);
+			HighlightButton(button6Sides);
 		}
 	}
 
 
-	private void HihglightButton(Button highlightButton)
+	private void HighlightButton(Button highlightButton)
 	{
 		foreach (var button in _buttons)
 		{
