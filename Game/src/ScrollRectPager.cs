@@ -313,8 +313,8 @@ public class ScrollRectPager : MonoBehaviour, IBeginDragHandler, IDragHandler, I
 		if (_dragPositions.Count > 0)
 		{
 			// Check if drag delta is enough to do an automatic swipe
-			DragEventPosition fistDragPos = _dragPositions.First.Value;
-			Vector2 delta = eventData.position - fistDragPos.position;
+			DragEventPosition firstDragPos = _dragPositions.First.Value;
+			Vector2 delta = eventData.position - firstDragPos.position;
 			
 			// The delta is measured from the oldest sample within the detection window, so only a
 			// recent fast move counts as a swipe. A rightward swipe lands on currentPage, which is
