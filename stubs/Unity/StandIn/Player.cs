@@ -1,4 +1,4 @@
-// Stand-in for the Unity player's screen and touch on the phone (no Unity counterpart; DESIGN §2.6): reads commands, feeds touches and UI pointer events, runs frames, prints what the screen shows.
+// Stand-in for the Unity player's screen and touch on the phone (no Unity counterpart): reads commands, feeds touches and UI pointer events, runs frames, prints what the screen shows.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
