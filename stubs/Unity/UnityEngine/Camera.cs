@@ -1,6 +1,5 @@
 // Stand-in for Unity's UnityEngine.Camera (orthographic projection math), Collider/BoxCollider, Physics.Raycast and RaycastHit.
 using System;
-using System.Linq;
 using StandIn;
 
 namespace UnityEngine
@@ -78,7 +77,7 @@ namespace UnityEngine
         public static bool Raycast(Ray ray, out RaycastHit hitInfo)
         {
             hitInfo = default; float best = float.PositiveInfinity;
-            foreach (BoxCollider b in World.Find(typeof(BoxCollider), false).Cast<BoxCollider>())
+            foreach (BoxCollider b in World.Find(typeof(BoxCollider), false))
                 if (b.enabled && b.Hit(ray, out var p) is float d && d < best) { best = d; hitInfo = new RaycastHit { collider = b, point = p, distance = d }; }
             return best < float.PositiveInfinity;
         }
