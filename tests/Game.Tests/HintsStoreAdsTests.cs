@@ -24,7 +24,7 @@ namespace Game.Tests
         // ---------------------------------------------------------------- J5 hints
 
         [Fact]
-        public void J5_AHintRevealsTheSelectedPathLocksItCountsAsAMoveAndUsesAHint()
+        public void AHintRevealsTheSelectedPathLocksItCountsAsAMoveAndUsesAHint()
         {
             using (var game = new Game())
             {
@@ -46,7 +46,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void J5_AtZeroHintsTheDialogOffersAVideoHintAndTheStore()
+        public void AtZeroHintsTheDialogOffersAVideoHintAndTheStore()
         {
             using (var game = new Game())
             {
@@ -68,7 +68,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void J5_ALaunchOnALaterDayAddsTheDailyHintAndShowsTheToastASecondLater()
+        public void ALaunchOnALaterDayAddsTheDailyHintAndShowsTheToastASecondLater()
         {
             string data = Game.Fresh(), cloud = Game.Fresh();
             using (var game = new Game(data, cloud))
@@ -105,7 +105,7 @@ namespace Game.Tests
         // ---------------------------------------------------------------- J8 store
 
         [Fact]
-        public void J8_TheStoreListsHintsPricesAndPacksAndEveryPurchaseIsAnsweredUnpaid()
+        public void TheStoreListsHintsPricesAndPacksAndEveryPurchaseIsAnsweredUnpaid()
         {
             using (var game = new Game())
             {
@@ -188,7 +188,7 @@ namespace Game.Tests
         // ---------------------------------------------------------------- J9 ads
 
         [Fact]
-        public void J9_OnThePhoneTheBannerIsKeptClearAtTheBottomOfTheGameCameras()
+        public void OnThePhoneTheBannerIsKeptClearAtTheBottomOfTheGameCameras()
         {
             using (var game = new Game())
             {
@@ -204,7 +204,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void J9_OnATabletNextShowsAnInterstitialAfterTwoSolvedPuzzlesAndTheFirstDisplayTime()
+        public void OnATabletNextShowsAnInterstitialAfterTwoSolvedPuzzlesAndTheFirstDisplayTime()
         {
             using (var game = new Game(screen: Tablet))
             {

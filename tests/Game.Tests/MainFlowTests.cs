@@ -18,7 +18,7 @@ namespace Game.Tests
     public class MainFlowTests
     {
         [Fact]
-        public void J1_StartShowsTheMainMenuAndGrowsTheBackgroundPipes()
+        public void StartShowsTheMainMenuAndGrowsTheBackgroundPipes()
         {
             using (var game = new Game())
             {
@@ -43,7 +43,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void J2_PlayListsTheOwnedPacksOfEachTab()
+        public void PlayListsTheOwnedPacksOfEachTab()
         {
             using (var game = new Game())
             {
@@ -62,7 +62,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void J2_ALockedPackShowsTheStarsStillNeeded()
+        public void ALockedPackShowsTheStarsStillNeeded()
         {
             var pack = LevelPacks.GetBySku("simple");
             using (var game = new Game())
@@ -74,7 +74,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void J3_APackShowsItsLevelsThirtyAPageAndASwipeTurnsThePage()
+        public void APackShowsItsLevelsThirtyAPageAndASwipeTurnsThePage()
         {
             using (var game = new Game())
             {
@@ -87,7 +87,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void J4_ALevelIsPlayedToTheWonDialogAndItsResultKept()
+        public void ALevelIsPlayedToTheWonDialogAndItsResultKept()
         {
             var paths = Solutions("starter", 0);
             string data, cloud;
@@ -133,7 +133,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void J4_ASixSidedLevelTurnsWithTheDragsAndIsSolvedTheSameWay()
+        public void ASixSidedLevelTurnsWithTheDragsAndIsSolvedTheSameWay()
         {
             using (var game = new Game())
             {
@@ -162,7 +162,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void J16_BackClosesTheDialogThenLeavesEachScreenThenTheApp()
+        public void BackClosesTheDialogThenLeavesEachScreenThenTheApp()
         {
             using (var game = new Game())
             {
