@@ -6,8 +6,8 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// J11 about and reset, J12 cloud sync, J13 leaderboards and achievements, and the progress
-    /// rules they rest on (DESIGN §5 items 10, 11, 13).
+    /// About and reset, cloud sync, leaderboards and achievements, and the progress
+    /// rules they rest on.
     /// </summary>
     public class AboutSyncSocialTests
     {

@@ -10,7 +10,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// J5 hints, J8 store and purchases, J9 ads, through the start's scene and the Player, and the
+    /// Hints, store and purchases, ads, through the start's scene and the Player, and the
     /// rules they rest on. The billing stand-in answers unpaid unless a test approves.
     /// </summary>
     public class HintsStoreAdsTests
@@ -21,7 +21,7 @@ namespace Game.Tests
 
         private static string Cube(string look) => look.Substring(look.IndexOf("Face 0", StringComparison.Ordinal));
 
-        // ---------------------------------------------------------------- J5 hints
+        // ---------------------------------------------------------------- hints
 
         [Fact]
         public void AHintRevealsTheSelectedPathLocksItCountsAsAMoveAndUsesAHint()
@@ -102,7 +102,7 @@ namespace Game.Tests
             Assert.Equal(3, Launch());
         }
 
-        // ---------------------------------------------------------------- J8 store
+        // ---------------------------------------------------------------- store
 
         [Fact]
         public void TheStoreListsHintsPricesAndPacksAndEveryPurchaseIsAnsweredUnpaid()
@@ -185,7 +185,7 @@ namespace Game.Tests
             }
         }
 
-        // ---------------------------------------------------------------- J9 ads
+        // ---------------------------------------------------------------- ads
 
         [Fact]
         public void OnThePhoneTheBannerIsKeptClearAtTheBottomOfTheGameCameras()

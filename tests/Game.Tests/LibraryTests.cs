@@ -8,7 +8,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// J19: the helpers the puzzle library rests on.
+    /// The helpers the puzzle library rests on.
     /// </summary>
     public class LibraryTests
     {

@@ -17,7 +17,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// J17 localization, J18 UI themes, J20 UI helper components.
+    /// Localization, UI themes, UI helper components.
     /// </summary>
     public class LocalizationThemeTests
     {

@@ -12,8 +12,8 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// J1 start, J2 pack list, J3 level browser, J4 play a level, J16 back, through the start's scene; then the
-    /// rules they rest on (stars, best result, last opened level) and the pack data (§7).
+    /// Start, pack list, level browser, play a level, back, through the start's scene; then the
+    /// rules they rest on (stars, best result, last opened level) and the pack data.
     /// </summary>
     public class MainFlowTests
     {

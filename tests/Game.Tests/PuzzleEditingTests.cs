@@ -6,7 +6,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// J19: the level editor's rules of CubePuzzle (EditingMode): dots, blocks, bridges and drawn
+    /// The level editor's rules of CubePuzzle (EditingMode): dots, blocks, bridges and drawn
     /// solutions.
     /// </summary>
     public class PuzzleEditingTests

@@ -7,7 +7,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// J19: PuzzleParser's formats and CubePuzzle's turn.
+    /// PuzzleParser's formats and CubePuzzle's turn.
     /// </summary>
     public class PuzzleFormatTests
     {

@@ -4,7 +4,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// J19: the play rules of CubePuzzle, as the game cube drives them (select on touch, MoveTo
+    /// The play rules of CubePuzzle, as the game cube drives them (select on touch, MoveTo
     /// while dragging, Deselect on release).
     /// </summary>
     public class PuzzlePlayTests

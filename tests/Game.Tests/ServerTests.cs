@@ -14,7 +14,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// J14: the info messages and remote settings of the server replacement, started in-process on a
+    /// The info messages and remote settings of the server replacement, started in-process on a
     /// free loopback port with GAME_SERVER_URL pointing at it.
     /// </summary>
     public class ServerTests

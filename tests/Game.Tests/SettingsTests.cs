@@ -7,7 +7,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// J10 game settings, J15 rate prompt and notifications.
+    /// Game settings, rate prompt and notifications.
     /// </summary>
     public class SettingsTests
     {

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>J6 time trial and J7 daily puzzles, through the start's scene and the Player.</summary>
+    /// <summary>Time trial and daily puzzles, through the start's scene and the Player.</summary>
     public class TimeTrialDailyTests
     {
         private static CubePuzzle Shown => App.current.gameCube.displayedPuzzle;
