@@ -10,7 +10,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// J5 hints, J8 store and purchases, J9 ads, through the start's scene and the Player, and the
+    /// Hints, store and purchases, ads, through the start's scene and the Player, and the
     /// rules they rest on. The billing stand-in answers unpaid unless a test approves.
     /// </summary>
     public class HintsStoreAdsTests
@@ -21,10 +21,10 @@ namespace Game.Tests
 
         private static string Cube(string look) => look.Substring(look.IndexOf("Face 0", StringComparison.Ordinal));
 
-        // ---------------------------------------------------------------- J5 hints
+        // ---------------------------------------------------------------- hints
 
         [Fact]
-        public void J5_AHintRevealsTheSelectedPathLocksItCountsAsAMoveAndUsesAHint()
+        public void AHintRevealsTheSelectedPathLocksItCountsAsAMoveAndUsesAHint()
         {
             using (var game = new Game())
             {
@@ -46,7 +46,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void J5_AtZeroHintsTheDialogOffersAVideoHintAndTheStore()
+        public void AtZeroHintsTheDialogOffersAVideoHintAndTheStore()
         {
             using (var game = new Game())
             {
@@ -68,7 +68,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void J5_ALaunchOnALaterDayAddsTheDailyHintAndShowsTheToastASecondLater()
+        public void ALaunchOnALaterDayAddsTheDailyHintAndShowsTheToastASecondLater()
         {
             string data = Game.Fresh(), cloud = Game.Fresh();
             using (var game = new Game(data, cloud))
@@ -102,10 +102,10 @@ namespace Game.Tests
             Assert.Equal(3, Launch());
         }
 
-        // ---------------------------------------------------------------- J8 store
+        // ---------------------------------------------------------------- store
 
         [Fact]
-        public void J8_TheStoreListsHintsPricesAndPacksAndEveryPurchaseIsAnsweredUnpaid()
+        public void TheStoreListsHintsPricesAndPacksAndEveryPurchaseIsAnsweredUnpaid()
         {
             using (var game = new Game())
             {
@@ -185,10 +185,10 @@ namespace Game.Tests
             }
         }
 
-        // ---------------------------------------------------------------- J9 ads
+        // ---------------------------------------------------------------- ads
 
         [Fact]
-        public void J9_OnThePhoneTheBannerIsKeptClearAtTheBottomOfTheGameCameras()
+        public void OnThePhoneTheBannerIsKeptClearAtTheBottomOfTheGameCameras()
         {
             using (var game = new Game())
             {
@@ -204,7 +204,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void J9_OnATabletNextShowsAnInterstitialAfterTwoSolvedPuzzlesAndTheFirstDisplayTime()
+        public void OnATabletNextShowsAnInterstitialAfterTwoSolvedPuzzlesAndTheFirstDisplayTime()
         {
             using (var game = new Game(screen: Tablet))
             {
