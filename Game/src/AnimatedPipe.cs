@@ -160,7 +160,7 @@ public class AnimatedPipe : MonoBehaviour
 
     private Vector3 GetPosition(Vector3_Int32 pos, Direction direction)
     {
-        // Not called anywhere in the code shown.
+        // Not called anywhere.
         return new Vector3(pos.x * 2, pos.y * 2, pos.z * 2);
     }
 
